@@ -8,7 +8,6 @@ using Tekla.Structures.Model.UI;
 using Tekla.Structures.Plugins;
 using Tekla.Structures.Geometry3d;
 using pelnovel;
-using pelnovel.Intersect;
 using Tekla.Structures.Datatype;
 
 namespace NortaRel

@@ -47,7 +47,7 @@ namespace pelnovel
 
                 _regexLanguage = new Regex(@"\[[^\[]*?language\s?=\s?(.*?)\]");
                 _regexCode = new Regex(@"^\s*[^\s=\[;\/]+(?==)");
-                _regexText = new Regex(@"%.*%");
+                _regexText = new Regex(@"%(.*)%");
             }
 
             #endregion Ctors
@@ -164,9 +164,10 @@ namespace pelnovel
                         var subKeyValuePairs = new Dictionary<string, string>();
                         ParseLanguage(streamReader, ref subKeyValuePairs);
 
-                        if (!ContainsKey(section))
+                        foreach (var pair in subKeyValuePairs)
                         {
-                            Add(section, subKeyValuePairs);
+                            if (!ContainsKey(pair.Key)) Add(pair.Key, new Dictionary<string, string>());
+                            if (!this[pair.Key].ContainsKey(section)) this[pair.Key].Add(section, pair.Value);
                         }
                     }
                 }
@@ -177,7 +178,7 @@ namespace pelnovel
             /// </summary>
             private string GetLanguage(string s)
             {
-                return _regexLanguage.Match(s).Groups[0].Value;
+                return _regexLanguage.Match(s).Groups[1].Value;
             }
             #endregion Private Functions
 
@@ -582,6 +583,8 @@ namespace pelnovel
 
             ReadLocalizationFiles();
         }
+
+        public CSLocalization(Tekla.Structures.LanguageEnum language) : this("") { _tsLanguage = language.ToString(); }
 
         #endregion Ctors
 

@@ -4,7 +4,6 @@ using Tekla.Common.Geometry;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures.Model;
 using pelnovel;
-using pelnovel.Intersect;
 using Point = Tekla.Structures.Geometry3d.Point;
 
 namespace NortaRel

@@ -503,7 +503,7 @@ namespace pelnovel
       while (i < polygons.Count)
       {
         var next = (i + 1) % polygons.Count;
-        var joined = isSamePlane(polygons[next], polygons[i]) && colinearFaces(polygons[i], polygons[next]);
+        var joined = next != i && isSamePlane(polygons[next], polygons[i]) && colinearFaces(polygons[i], polygons[next]);
 
         if (joined)
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures.Model;
 using pelnovel;
-using pelnovel.Intersect;
 using Tekla.Structures.Solid;
 
 

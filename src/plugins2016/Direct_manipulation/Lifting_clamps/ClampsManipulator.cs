@@ -113,9 +113,9 @@ namespace NortaRel
 
         private void GetAttributes(ref double formHeigth, ref double thickness, ref double extraLength)
         {
-            _component.GetAttribute(@"FORMHEIGTH", ref formHeigth);
-            _component.GetAttribute(@"THICKNESS", ref thickness);
-            _component.GetAttribute(@"A_PLATE_LENGTH", ref extraLength);
+            _component.GetAttribute(@"ClampingLength", ref formHeigth);
+            _component.GetAttribute(@"ClampingWidth", ref thickness);
+            _component.GetAttribute(@"ClampingMidLength", ref extraLength);
 
             if (formHeigth.LE(0))
                 formHeigth = 600;
@@ -450,8 +450,8 @@ namespace NortaRel
 
             dimensionManipulator1.Tag=new Tuple<int, Vector3>(0,Position);
             dimensionManipulator2.Tag=new Tuple<int, Vector3>(1,Position);
-            dimensionManipulator3.Tag=new Tuple<int, Vector3>(2,startPosition);
-            dimensionManipulator4.Tag=new Tuple<int, Vector3>(3,endPosition);
+            dimensionManipulator3.Tag=new Tuple<int, Vector3>(reverseXDirection ? 3 : 2,startPosition);
+            dimensionManipulator4.Tag=new Tuple<int, Vector3>(reverseXDirection ? 2 : 3,endPosition);
 
             dimensionManipulator1.MeasureChanged += Manipulator_MeasureChanged;
             dimensionManipulator2.MeasureChanged += Manipulator_MeasureChanged;

@@ -211,24 +211,28 @@ namespace pelnovel
           var singleRebar = reinforcement as SingleRebar;
           this.StartHook = singleRebar.StartHook;
           this.EndHook = singleRebar.EndHook;
+          this.RebarSize = singleRebar.Size;
         }
         else if(reinforcement is RebarGroup)
         {
           var rebarGroup = reinforcement as RebarGroup;
           this.StartHook = rebarGroup.StartHook;
           this.EndHook = rebarGroup.EndHook;
+          this.RebarSize = rebarGroup.Size;
         }
         else if (reinforcement is RebarMesh)
         {
           var rebarMesh = reinforcement as RebarMesh;
           this.StartHook = rebarMesh.StartHook;
           this.EndHook = rebarMesh.EndHook;
+          this.RebarSize = this.Shape.Points.Count == 2 ? rebarMesh.CrossSize : rebarMesh.LongitudinalSize;
         }
         else if (reinforcement is CircleRebarGroup)
         {
           var circleRebarGroup = reinforcement as CircleRebarGroup;
           this.StartHook = circleRebarGroup.StartHook;
           this.EndHook = circleRebarGroup.EndHook;
+          this.RebarSize = circleRebarGroup.Size;
         }
 
 

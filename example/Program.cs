@@ -1,5 +1,6 @@
 // The host's part, and no more: a model holding a slab, the user's picks, PluginData filled as the host
-// fills it, the plug-in created, DefineInput and Run.
+// fills it, the plug-in created, DefineInput and Run; then the clamp component selected, ClampsModifyFeature
+// activated and one clamp dragged as a user would.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,26 +37,18 @@ internal static class Program
         Console.WriteLine("Input: part " + ((Tekla.Structures.Identifier)input[0].GetInput()).ID + ", points "
             + string.Join(" ", ((ArrayList)input[1].GetInput()).Cast<Point>()));
 
-        // The user closes whatever window the plug-in opens.
-        var timer = new Timer { Interval = 1500 };
-        timer.Tick += (s, e) =>
+        // The host runs the plug-in as a component: its input and the dialog's values; its children are what Run
+        // inserts (nothing without a licence).
+        Component component = Component.Run(plugin, input, new Dictionary<string, object>(), () => plugin.Run(input));
+        Console.WriteLine("Surface treatments in the model after Run: " + Model.GetAllObjects().OfType<SurfaceTreatment>().Count());
+
+        // The licence check opens its dialog on a thread of its own: the user reads it and cancels.
+        for (int i = 0; i < 50 && Application.OpenForms.Count == 0; i++) System.Threading.Thread.Sleep(100);
+        foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
         {
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-            {
-                Console.WriteLine("Window shown: " + form.Text + " | " + string.Join(" | ", form.Controls.Cast<Control>().Select(c => c.Text).Where(t => t != "")));
-                form.Close();
-            }
-        };
-        timer.Start();
-        plugin.Run(input);
-        timer.Stop();
-
-        int treatments = Model.GetAllObjects().OfType<SurfaceTreatment>().Count();
-        Console.WriteLine("Surface treatments in the model after Run: " + treatments);
-
-        // The host keeps that run as a component: its input and the dialog's values; its children are what Run
-        // inserted (nothing here: the licence refused).
-        Component component = Component.Run(plugin, input, new Dictionary<string, object>(), () => { });
+            Console.WriteLine("Window shown: " + form.Text + " | " + string.Join(" | ", form.Controls.Cast<Control>().Select(c => c.Text).Where(t => t != "")));
+            form.Invoke(new MethodInvoker(form.Close));
+        }
 
         // The user selects the component and runs "Modify Lifting Clamp": the feature shows the clamps.
         var activation = new FeatureActivationEventArgs(new object[] { component });

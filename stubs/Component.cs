@@ -56,12 +56,7 @@ namespace Tekla.Structures.Model
         public ComponentInput GetComponentInput() => input;
         public bool SetComponentInput(ComponentInput componentInput) { input = componentInput; return true; }
 
-        public bool SetAttribute(string name, double value) { attributes[name] = value; return true; }
-        public bool SetAttribute(string name, int value) { attributes[name] = value; return true; }
-        public bool SetAttribute(string name, string value) { attributes[name] = value; return true; }
         public bool GetAttribute(string name, ref double value) => GetAttribute<double>(name, ref value);
-        public bool GetAttribute(string name, ref int value) => GetAttribute<int>(name, ref value);
-        public bool GetAttribute(string name, ref string value) => GetAttribute<string>(name, ref value);
 
         private bool GetAttribute<T>(string name, ref T value)
         {

@@ -17,12 +17,10 @@ namespace Tekla.Structures.Geometry3d
         public static Point operator +(Point a, Point b) => new Point(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point operator -(Point a, Point b) => new Point(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Point operator *(Point a, double d) => new Point(a.X * d, a.Y * d, a.Z * d);
-        public static Point operator *(double d, Point a) => a * d;
 
         public static bool AreEqual(Point a, Point b) =>
             ReferenceEquals(a, b) || (!(a is null) && !(b is null) && Distance.PointToPoint(a, b) * Distance.PointToPoint(a, b) < EPSILON_SQUARED);
 
-        public void Translate(double x, double y, double z) { X += x; Y += y; Z += z; }
         public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###})", X, Y, Z);
         public override bool Equals(object obj) => obj is Point p && AreEqual(this, p);
         public override int GetHashCode() => 0;
@@ -67,7 +65,6 @@ namespace Tekla.Structures.Geometry3d
         public LineSegment() { Point1 = new Point(); Point2 = new Point(); }
         public LineSegment(Point p1, Point p2) { Point1 = p1; Point2 = p2; }
         public double Length() => Distance.PointToPoint(Point1, Point2);
-        public Vector GetDirectionVector() => new Vector(Point2 - Point1).GetNormal();
         public override string ToString() => Point1 + " - " + Point2;
     }
 
@@ -75,7 +72,6 @@ namespace Tekla.Structures.Geometry3d
     {
         public Point Origin { get; set; }
         public Vector Direction { get; set; }
-        public Line() { Origin = new Point(); Direction = new Vector(1, 0, 0); }
         public Line(Point p1, Point p2) { Origin = new Point(p1); Direction = new Vector(p2 - p1); }
         public Line(Point origin, Vector direction) { Origin = new Point(origin); Direction = new Vector(direction); }
         public Line(LineSegment segment) : this(segment.Point1, segment.Point2) { }
@@ -118,20 +114,6 @@ namespace Tekla.Structures.Geometry3d
             p.X * m[0, 1] + p.Y * m[1, 1] + p.Z * m[2, 1] + m[3, 1],
             p.X * m[0, 2] + p.Y * m[1, 2] + p.Z * m[2, 2] + m[3, 2]);
 
-        /// <summary>Applies this matrix first, then b.</summary>
-        public static Matrix operator *(Matrix a, Matrix b)
-        {
-            var r = new Matrix();
-            for (int i = 0; i < 4; i++)
-                for (int j = 0; j < 3; j++)
-                {
-                    double s = i == 3 ? b[3, j] : 0;
-                    for (int k = 0; k < 3; k++) s += a[i, k] * b[k, j];
-                    r[i, j] = s;
-                }
-            return r;
-        }
-
         public Matrix GetTranspose()
         {
             var r = new Matrix();
@@ -164,8 +146,6 @@ namespace Tekla.Structures.Geometry3d
             r[3, 0] = -t.X; r[3, 1] = -t.Y; r[3, 2] = -t.Z;
             return r;
         }
-
-        public static Matrix ByCoordinateSystems(CoordinateSystem from, CoordinateSystem to) => FromCoordinateSystem(from) * ToCoordinateSystem(to);
 
         /// <summary>Turns clockwise about the axis, seen from its tip (the sense RebarInfo's frames rely on).</summary>
         public static Matrix Rotate(double angle, Vector axis)
@@ -210,12 +190,6 @@ namespace Tekla.Structures.Geometry3d
             Vector n = plane.GetNormal();
             return p - n * Vector.Dot(new Vector(p - plane.Origin), n);
         }
-        public static LineSegment LineSegmentToPlane(LineSegment s, GeometricPlane plane) => new LineSegment(PointToPlane(s.Point1, plane), PointToPlane(s.Point2, plane));
-        public static Line LineToPlane(Line line, GeometricPlane plane)
-        {
-            Point a = PointToPlane(line.Origin, plane), b = PointToPlane(line.Origin + line.Direction, plane);
-            return Point.AreEqual(a, b) ? null : new Line(a, b);
-        }
     }
 
     public static partial class Parallel
@@ -227,8 +201,6 @@ namespace Tekla.Structures.Geometry3d
             double angle = a.GetAngleBetween(b);
             return angle <= tolerance || Math.PI - angle <= tolerance;
         }
-        public static bool LineToLine(Line a, Line b) => VectorToVector(a.Direction, b.Direction);
-        public static bool LineSegmentToLineSegment(LineSegment a, LineSegment b) => VectorToVector(new Vector(a.Point2 - a.Point1), new Vector(b.Point2 - b.Point1));
         public static bool VectorToPlane(Vector v, GeometricPlane plane) => Math.Abs(Math.PI / 2 - v.GetAngleBetween(plane.Normal)) <= AngleTolerance;
         public static bool LineToPlane(Line line, GeometricPlane plane) => VectorToPlane(line.Direction, plane);
         public static bool PlaneToPlane(GeometricPlane a, GeometricPlane b) => VectorToVector(a.Normal, b.Normal);

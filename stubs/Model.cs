@@ -10,12 +10,11 @@ using Tekla.Structures.Geometry3d;
 
 namespace Tekla.Structures
 {
-    public enum LanguageEnum { EN, DE, FR, ES, IT, NL, CS, FI, JA, PL, PT, RU, SV, ZH }
+    public enum LanguageEnum { EN, DE }
 
     public partial class Identifier
     {
         public int ID;
-        public Guid GUID = Guid.Empty;
         public Identifier() { }
         public Identifier(int id) { ID = id; }
         public bool IsValid() => ID > 0;
@@ -48,7 +47,6 @@ namespace Tekla.Structures.Model
     public partial class Model
     {
         public Model() { }
-        public bool GetConnectionStatus() => true;
         public WorkPlaneHandler GetWorkPlaneHandler() => new WorkPlaneHandler();
         public bool CommitChanges() { Commits++; return true; }
         /// <summary>How often the model was committed (the host's view of it).</summary>
@@ -79,7 +77,6 @@ namespace Tekla.Structures.Model
         public Matrix TransformationMatrixToLocal { get; }
         public Matrix TransformationMatrixToGlobal { get; }
         public TransformationPlane() : this(new CoordinateSystem()) { }
-        public TransformationPlane(Point origin, Vector x, Vector y) : this(new CoordinateSystem(origin, x, y)) { }
         /// <summary>A plane whose system is given in global coordinates.</summary>
         public TransformationPlane(CoordinateSystem cs)
         {
@@ -91,7 +88,6 @@ namespace Tekla.Structures.Model
     public abstract partial class ModelObject
     {
         public Identifier Identifier { get; set; } = new Identifier();
-        public bool IsUpToDate => true;
 
         /// <summary>Moves every point of this object by the matrix, with new point objects.</summary>
         internal virtual void TransformBy(Matrix m) { }
@@ -150,11 +146,7 @@ namespace Tekla.Structures.Model
         }
 
         public bool SetUserProperty(string name, int value) { Properties[name] = value; return true; }
-        public bool SetUserProperty(string name, double value) { Properties[name] = value; return true; }
-        public bool SetUserProperty(string name, string value) { Properties[name] = value; return true; }
         public bool GetUserProperty(string name, ref int value) => Get(name, ref value);
-        public bool GetUserProperty(string name, ref double value) => Get(name, ref value);
-        public bool GetUserProperty(string name, ref string value) => Get(name, ref value);
 
         private bool Get<T>(string name, ref T value)
         {
@@ -164,8 +156,6 @@ namespace Tekla.Structures.Model
         }
 
         public virtual bool GetReportProperty(string name, ref double value) => false;
-        public bool GetReportProperty(string name, ref int value) => false;
-        public bool GetReportProperty(string name, ref string value) => false;
 
         /// <summary>The object's system in the current plane.</summary>
         public CoordinateSystem GetCoordinateSystem()
@@ -201,27 +191,15 @@ namespace Tekla.Structures.Model
     public partial class Position
     {
         public enum DepthEnum { MIDDLE = 0, FRONT = 1, BEHIND = 2 }
-        public enum PlaneEnum { MIDDLE = 0, LEFT = 1, RIGHT = 2 }
         public DepthEnum Depth { get; set; } = DepthEnum.MIDDLE;
-        public PlaneEnum Plane { get; set; } = PlaneEnum.MIDDLE;
-        public double DepthOffset { get; set; }
-        public double PlaneOffset { get; set; }
     }
 
-    public partial class Chamfer
-    {
-        public enum ChamferTypeEnum { CHAMFER_NONE = 0, CHAMFER_LINE = 1, CHAMFER_ROUNDING = 2, CHAMFER_ARC = 3 }
-        public ChamferTypeEnum Type { get; set; }
-        public double X { get; set; }
-        public double Y { get; set; }
-    }
+    public partial class Chamfer { }
 
     public partial class ContourPoint : Point
     {
         public Chamfer Chamfer { get; set; }
-        public ContourPoint() { Chamfer = new Chamfer(); }
         public ContourPoint(Point point, Chamfer chamfer) : base(point) { Chamfer = chamfer; }
-        public void SetPoint(Point p) { X = p.X; Y = p.Y; Z = p.Z; }
     }
 
     public partial class Contour
@@ -236,9 +214,7 @@ namespace Tekla.Structures.Model
         public string Name { get; set; } = "";
         public string Class { get; set; } = "";
         public Profile Profile { get; set; } = new Profile();
-        public Material Material { get; set; } = new Material();
         public Position Position { get; set; } = new Position();
-        public string Finish { get; set; } = "";
 
         /// <summary>The outer loops of the part's faces, in global coordinates, outward normals.</summary>
         internal abstract List<List<Point>> GlobalFaces();
@@ -291,11 +267,9 @@ namespace Tekla.Structures.Model
 
     public partial class Beam : Part
     {
-        public enum BeamTypeEnum { BEAM = 0, PANEL = 1, SLAB = 2, COLUMN = 3 }
         public Point StartPoint { get; set; } = new Point();
         public Point EndPoint { get; set; } = new Point();
         public Beam() { }
-        public Beam(BeamTypeEnum type) { }
         public Beam(Point startPoint, Point endPoint) { StartPoint = startPoint; EndPoint = endPoint; }
 
         internal override void TransformBy(Matrix m) { StartPoint = Tr(StartPoint, m); EndPoint = Tr(EndPoint, m); }
@@ -355,8 +329,6 @@ namespace Tekla.Structures.Model
 
     public partial class BooleanPart : ModelObject
     {
-        public enum BooleanTypeEnum { BOOLEAN_ADD = 0, BOOLEAN_CUT = 1, BOOLEAN_WELDPREP = 2 }
-        public BooleanTypeEnum Type { get; set; } = BooleanTypeEnum.BOOLEAN_CUT;
         public Part OperativePart { get; set; }
         public ModelObject Father { get; set; }
 
@@ -384,7 +356,6 @@ namespace Tekla.Structures.Model
         public bool CutByFatherBooleans { get; set; }
         public string Class { get; set; } = "";
         public string Name { get; set; } = "";
-        public double Thickness { get; set; }
 
         internal override void TransformBy(Matrix m)
         {
@@ -396,7 +367,7 @@ namespace Tekla.Structures.Model
 
     public partial class Solid : IEnumerable
     {
-        public enum SolidCreationTypeEnum { NORMAL = 0, RAW = 1, FITTED = 2, HIGH_ACCURACY = 3 }
+        public enum SolidCreationTypeEnum { NORMAL = 0, RAW = 1 }
         internal readonly List<Solid.FaceData> Faces;
         public Point MinimumPoint { get; }
         public Point MaximumPoint { get; }

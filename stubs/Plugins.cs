@@ -38,7 +38,7 @@ namespace Tekla.Structures.Plugins
 
     public abstract partial class PluginBase
     {
-        public enum InputObjectDependency { NOT_DEPENDENT = 0, DEPENDENT = 1, GEOMETRY_DEPENDENT = 2, NOT_DEPENDENT_MODIFIABLE = 3 }
+        public enum InputObjectDependency { NOT_DEPENDENT = 0 }
 
         public abstract List<InputDefinition> DefineInput();
         public abstract bool Run(List<InputDefinition> input);
@@ -53,8 +53,6 @@ namespace Tekla.Structures.Plugins
             private readonly object input;
             public InputDefinition(Identifier id) { input = id; }
             public InputDefinition(ArrayList points) { input = points; }
-            public InputDefinition(Point point) { input = point; }
-            public InputDefinition(Point point1, Point point2) { input = new ArrayList { point1, point2 }; }
             public object GetInput() => input;
         }
 
@@ -83,14 +81,13 @@ namespace Tekla.Structures.Model.UI
 
     public partial class Picker
     {
-        public enum PickObjectEnum { PICK_ONE_OBJECT, PICK_ONE_PART, PICK_ONE_WELD, PICK_ONE_BOLTGROUP, PICK_ONE_REINFORCEMENT }
-        public enum PickPointEnum { PICK_ONE_POINT, PICK_TWO_POINTS, PICK_POLYGON, PICK_LINE }
+        public enum PickObjectEnum { PICK_ONE_PART }
+        public enum PickPointEnum { PICK_TWO_POINTS }
 
         /// <summary>What the user picks next (the host supplies it): model objects, points or lists of points.</summary>
         public static readonly Queue<object> UserPicks = new Queue<object>();
 
         public ModelObject PickObject(PickObjectEnum type) => UserPicks.Count > 0 ? (ModelObject)UserPicks.Dequeue() : throw new ApplicationException("User interrupt");
         public ArrayList PickPoints(PickPointEnum type) => UserPicks.Count > 0 ? new ArrayList((ICollection)UserPicks.Dequeue()) : throw new ApplicationException("User interrupt");
-        public Point PickPoint() => UserPicks.Count > 0 ? (Point)UserPicks.Dequeue() : throw new ApplicationException("User interrupt");
     }
 }

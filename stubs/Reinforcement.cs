@@ -20,7 +20,7 @@ namespace Tekla.Structures.Model
 {
     public partial class RebarHookData
     {
-        public enum RebarHookShapeEnum { NO_HOOK = 0, HOOK_90_DEGREES = 1, HOOK_135_DEGREES = 2, HOOK_180_DEGREES = 3, CUSTOM_HOOK = 4 }
+        public enum RebarHookShapeEnum { NO_HOOK = 0, HOOK_180_DEGREES = 3 }
         public RebarHookShapeEnum Shape { get; set; } = RebarHookShapeEnum.NO_HOOK;
         public double Angle { get; set; }
         public double Radius { get; set; }

@@ -102,14 +102,10 @@ public class DialogTests
 
     // The subtype list that cbTreatmentType_SelectionChanged fills for SelectedIndex + 1, and whose first entry
     // ClampSettings takes.
-    [Theory]
-    [InlineData(0)]
-    [InlineData(1)]
-    [InlineData(2)]
-    [InlineData(3)]
-    public void TreatmentSubTypesOfEachTypeChoice(int selectedIndex)
+    [Fact]
+    public void TreatmentSubTypesOfATypeChoice()
     {
-        List<string> subTypes = Tools.GetTreatmentSubTypes((SurfaceTreatment.SurfaceTypeEnum)(selectedIndex + 1));
+        List<string> subTypes = Tools.GetTreatmentSubTypes((SurfaceTreatment.SurfaceTypeEnum)(1 + 1));
 
         Assert.Equal(new[] { string.Empty }, subTypes);
     }

@@ -167,7 +167,6 @@ namespace Tekla.Structures.Geometry3d
     public static partial class Distance
     {
         public static double PointToPoint(Point a, Point b) => Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y) + (a.Z - b.Z) * (a.Z - b.Z));
-        public static double PointToLine(Point p, Line line) => PointToPoint(p, Projection.PointToLine(p, line));
         public static double PointToLineSegment(Point p, LineSegment s)
         {
             Vector d = new Vector(s.Point2 - s.Point1);
@@ -180,11 +179,6 @@ namespace Tekla.Structures.Geometry3d
 
     public static partial class Projection
     {
-        public static Point PointToLine(Point p, Line line)
-        {
-            Vector d = line.Direction.GetNormal();
-            return line.Origin + d * Vector.Dot(new Vector(p - line.Origin), d);
-        }
         public static Point PointToPlane(Point p, GeometricPlane plane)
         {
             Vector n = plane.GetNormal();

@@ -230,10 +230,9 @@ namespace Tekla.Structures.Model
         {
             int axis = Array.IndexOf(new[] { "COG_X", "COG_Y", "COG_Z" }, name);
             if (axis < 0) return false;
-            List<Point> all = ((Part)Global).GlobalFaces().SelectMany(f => f).ToList();
-            Point min = new Point(all.Min(p => p.X), all.Min(p => p.Y), all.Min(p => p.Z));
-            Point max = new Point(all.Max(p => p.X), all.Max(p => p.Y), all.Max(p => p.Z));
-            Point cog = Solid.Centroid(((Part)Global).GlobalFaces()) ?? new Point((min.X + max.X) / 2, (min.Y + max.Y) / 2, (min.Z + max.Z) / 2);
+            List<List<Point>> faces = ((Part)Global).GlobalFaces();
+            List<Point> all = faces.SelectMany(f => f).ToList();
+            Point cog = Solid.Centroid(faces) ?? new Point((all.Min(p => p.X) + all.Max(p => p.X)) / 2, (all.Min(p => p.Y) + all.Max(p => p.Y)) / 2, (all.Min(p => p.Z) + all.Max(p => p.Z)) / 2);
             value = axis == 0 ? cog.X : axis == 1 ? cog.Y : cog.Z;
             return true;
         }

@@ -44,6 +44,8 @@ namespace Tekla.Structures.Model
         public List<RebarGeometry> Geometries { get; set; } = new List<RebarGeometry>();
         /// <summary>The same bars without their hooks (null: the bars have no hooks).</summary>
         public List<RebarGeometry> GeometriesWithoutHooks { get; set; }
+        public RebarHookData StartHook { get; set; } = new RebarHookData();
+        public RebarHookData EndHook { get; set; } = new RebarHookData();
 
         /// <summary>New copies of the bars, in the current plane.</summary>
         public ArrayList GetRebarGeometries(bool withHooks)
@@ -57,23 +59,19 @@ namespace Tekla.Structures.Model
         {
             Geometries = Geometries.Select(g => g.Transformed(m)).ToList();
             GeometriesWithoutHooks = GeometriesWithoutHooks?.Select(g => g.Transformed(m)).ToList();
+            StartHook = StartHook.Copy();
+            EndHook = EndHook.Copy();
         }
     }
 
     public partial class SingleRebar : Reinforcement
     {
         public string Size { get; set; } = "";
-        public RebarHookData StartHook { get; set; } = new RebarHookData();
-        public RebarHookData EndHook { get; set; } = new RebarHookData();
-        internal override void TransformBy(Matrix m) { base.TransformBy(m); StartHook = StartHook.Copy(); EndHook = EndHook.Copy(); }
     }
 
     public partial class RebarGroup : Reinforcement
     {
         public string Size { get; set; } = "";
-        public RebarHookData StartHook { get; set; } = new RebarHookData();
-        public RebarHookData EndHook { get; set; } = new RebarHookData();
-        internal override void TransformBy(Matrix m) { base.TransformBy(m); StartHook = StartHook.Copy(); EndHook = EndHook.Copy(); }
     }
 
     public partial class RebarMesh : Reinforcement
@@ -85,13 +83,9 @@ namespace Tekla.Structures.Model
         public ArrayList LongitudinalDistances { get; set; } = new ArrayList();
         public ArrayList CrossDistances { get; set; } = new ArrayList();
         public double LeftOverhangCross { get; set; }
-        public RebarHookData StartHook { get; set; } = new RebarHookData();
-        public RebarHookData EndHook { get; set; } = new RebarHookData();
         internal override void TransformBy(Matrix m)
         {
             base.TransformBy(m);
-            StartHook = StartHook.Copy();
-            EndHook = EndHook.Copy();
             LongitudinalDistances = new ArrayList(LongitudinalDistances);
             CrossDistances = new ArrayList(CrossDistances);
         }
@@ -106,13 +100,9 @@ namespace Tekla.Structures.Model
         public ArrayList Spacings { get; set; } = new ArrayList();
         public double StartPointOffsetValue { get; set; }
         public double EndPointOffsetValue { get; set; }
-        public RebarHookData StartHook { get; set; } = new RebarHookData();
-        public RebarHookData EndHook { get; set; } = new RebarHookData();
         internal override void TransformBy(Matrix m)
         {
             base.TransformBy(m);
-            StartHook = StartHook.Copy();
-            EndHook = EndHook.Copy();
             RadiusValues = new ArrayList(RadiusValues);
             Spacings = new ArrayList(Spacings);
         }

@@ -42,11 +42,14 @@ namespace NortaRel.Tests
             return plugin;
         }
 
+        /// <summary>The plug-in's ClampSettings.</summary>
+        private static object SettingsOf(CSClampingtoolNetm118Plugin plugin) => typeof(CSClampingtoolNetm118Plugin).GetField("settings", Private).GetValue(plugin);
+
         /// <summary>Runs what lies behind the licence check: ReadInputs, then CreateClampingTool.</summary>
         internal static List<SurfaceTreatment> CreateClamps(Part slab, Point start, Point end, Dictionary<string, object> values)
         {
             CSClampingtoolNetm118Plugin plugin = NewPlugin(slab, start, end, values, out var input);
-            object settings = typeof(CSClampingtoolNetm118Plugin).GetField("settings", Private).GetValue(plugin);
+            object settings = SettingsOf(plugin);
             settings.GetType().GetMethod("ReadInputs").Invoke(settings, new object[] { input });
             typeof(CSClampingtoolNetm118Plugin).GetMethod("CreateClampingTool", Private).Invoke(plugin, null);
             return Model.GetAllObjects().OfType<SurfaceTreatment>().ToList();
@@ -200,7 +203,7 @@ namespace NortaRel.Tests
         {
             Beam slab = NewSlab();
             CSClampingtoolNetm118Plugin plugin = NewPlugin(slab, new Point(1500, 0, 100), new Point(4500, 0, 100), null, out var input);
-            object settings = typeof(CSClampingtoolNetm118Plugin).GetField("settings", Private).GetValue(plugin);
+            object settings = SettingsOf(plugin);
             settings.GetType().GetMethod("ReadInputs").Invoke(settings, new object[] { input });
             MethodInfo insertSideHoles = typeof(CSClampingtoolNetm118Plugin).GetMethod("InsertSideHoles", Private);
             insertSideHoles.Invoke(plugin, new object[] { new List<Point>() });
@@ -215,7 +218,7 @@ namespace NortaRel.Tests
             object Settings(Dictionary<string, object> values)
             {
                 var plugin = new CSClampingtoolNetm118Plugin(PluginBase.CreateData<PluginData>(values));
-                return typeof(CSClampingtoolNetm118Plugin).GetField("settings", Private).GetValue(plugin);
+                return SettingsOf(plugin);
             }
             object Get(object settings, string name) => settings.GetType().GetProperty(name).GetValue(settings);
 
@@ -242,7 +245,7 @@ namespace NortaRel.Tests
         {
             Beam slab = NewSlab();
             CSClampingtoolNetm118Plugin plugin = NewPlugin(slab, new Point(1500, 0, 100), new Point(4500, 0, 100), null, out var input);
-            object settings = typeof(CSClampingtoolNetm118Plugin).GetField("settings", Private).GetValue(plugin);
+            object settings = SettingsOf(plugin);
             MethodInfo read = settings.GetType().GetMethod("ReadInputs");
             PropertyInfo valid = settings.GetType().GetProperty("IsInputValid");
             read.Invoke(settings, new object[] { new List<PluginBase.InputDefinition>() });

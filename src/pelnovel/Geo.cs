@@ -292,11 +292,7 @@ namespace pelnovel
         /// </summary>
         public static bool IsPointInsidePolygon2D(List<Point> polygon, Point point, bool includeBorder = false)
         {
-            for (int i = 0; i < polygon.Count; i++)
-            {
-                Point a = polygon[i], b = polygon[(i + 1) % polygon.Count];
-                if (Compare.ZR(GetDistancePointToSegment2D(point, a, b))) return includeBorder;
-            }
+            if (IsPointOnPolygonBorder2D(polygon, point)) return includeBorder;
 
             bool inside = false;
             for (int i = 0, j = polygon.Count - 1; i < polygon.Count; j = i++)
@@ -343,10 +339,7 @@ namespace pelnovel
                 if (CompareTwoPoints3D(p1, p2)) continue;
                 Point middle = PointAt(s1, s2, (cuts[i] + cuts[i + 1]) / 2);
 
-                bool onBorder = false;
-                for (int j = 0; j < polygon.Count && !onBorder; j++)
-                    onBorder = Compare.ZR(GetDistancePointToSegment2D(middle, polygon[j], polygon[(j + 1) % polygon.Count]));
-                bool take = onBorder ? includeBorder : IsPointInsidePolygon2D(polygon, middle) == returnInside;
+                bool take = IsPointOnPolygonBorder2D(polygon, middle) ? includeBorder : IsPointInsidePolygon2D(polygon, middle) == returnInside;
 
                 if (take && pieceEnd != null && CompareTwoPoints3D(pieceEnd, p1))
                     pieceEnd = p2;
@@ -371,6 +364,13 @@ namespace pelnovel
         private static double Cross2D(Point origin, Point a, Point b)
         {
             return (a.X - origin.X) * (b.Y - origin.Y) - (a.Y - origin.Y) * (b.X - origin.X);
+        }
+
+        private static bool IsPointOnPolygonBorder2D(List<Point> polygon, Point point)
+        {
+            for (int i = 0; i < polygon.Count; i++)
+                if (Compare.ZR(GetDistancePointToSegment2D(point, polygon[i], polygon[(i + 1) % polygon.Count]))) return true;
+            return false;
         }
 
         private static double GetParameterOnSegment2D(Point point, Point a, Point b)

@@ -13,11 +13,8 @@ namespace pelnovel
     public class PlaneSolidIntersect
     {
         private const double Tolerance = 0.01;
-        private readonly Model model;
-
         public PlaneSolidIntersect(Model model)
         {
-            this.model = model;
         }
 
         /// <summary>

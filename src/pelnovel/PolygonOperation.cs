@@ -62,8 +62,7 @@ namespace pelnovel
                     Point previous = (Point)polygon.Points[(i + polygon.Points.Count - 1) % polygon.Points.Count];
                     Point point = (Point)polygon.Points[i];
                     Point next = (Point)polygon.Points[(i + 1) % polygon.Points.Count];
-                    if (Geo.CompareTwoPoints3D(previous, point) ||
-                        Compare.ZR(Distance.PointToLine(point, new Line(previous, next))) && Compare.ZR(Distance.PointToLineSegment(point, new LineSegment(previous, next))))
+                    if (Geo.CompareTwoPoints3D(previous, point) || Compare.ZR(Distance.PointToLineSegment(point, new LineSegment(previous, next))))
                     {
                         polygon.Points.RemoveAt(i);
                         removed = true;

@@ -343,7 +343,7 @@ namespace Tekla.Structures.Model
     public partial class SurfaceTreatment : ModelObject
     {
         public enum SurfaceTypeEnum { CONCRETE_FINISH = 1, SPECIAL_MIX = 2, TILE_SURFACE = 3, STEEL_FINISH = 4 }
-        public enum SurfaceColorEnum { BLACK = 1, WHITE = 2, RED = 3, GREEN = 4, BLUE = 5, CYAN = 6, YELLOW = 7, MAGENTA = 8 }
+        public enum SurfaceColorEnum { WHITE = 1, RED = 2, GREEN = 3, BLUE = 4, CYAN = 5, YELLOW = 6, MAGENTA = 7 }
         public ModelObject Father { get; set; }
         public Contour Polygon { get; set; } = new Contour();
         public Point StartPoint { get; set; } = new Point();

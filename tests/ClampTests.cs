@@ -232,11 +232,11 @@ namespace NortaRel.Tests
             Assert.Equal(300.0, Get(empty, "SideHoleDistance")); // ClampingLength - 2 SideHoleLength - 100
             Assert.Equal(false, Get(empty, "SideHoleCreate"));
 
-            object given = Settings(new Dictionary<string, object> { { "ClampingLength", 1000.0 }, { "TreatmentType", 0 }, { "TreatmentColor", 2 }, { "TreatmentName", "CLAMP" } });
+            object given = Settings(new Dictionary<string, object> { { "ClampingLength", 1000.0 }, { "TreatmentType", 0 }, { "TreatmentColor", 3 }, { "TreatmentName", "CLAMP" } });
             Assert.Equal(1000.0, Get(given, "ClampingLength"));
             Assert.Equal(700.0, Get(given, "SideHoleDistance"));
             Assert.Equal(SurfaceTreatment.SurfaceTypeEnum.CONCRETE_FINISH, Get(given, "TreatmentType"));
-            Assert.Equal(SurfaceTreatment.SurfaceColorEnum.RED, Get(given, "TreatmentColor"));
+            Assert.Equal(SurfaceTreatment.SurfaceColorEnum.BLUE, Get(given, "TreatmentColor"));
             Assert.Equal("CLAMP", Get(given, "TreatmentName"));
         }
 

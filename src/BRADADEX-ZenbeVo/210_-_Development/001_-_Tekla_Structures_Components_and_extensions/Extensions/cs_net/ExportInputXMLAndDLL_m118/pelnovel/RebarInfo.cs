@@ -528,7 +528,7 @@ namespace pelnovel
       changeVector.Z = 0;
 
       // rotate points first transforamation
-      var angle = changeVector.GetAngleBetween(new Vector(1, 0, 0)) * Constants.RAD_TO_DEG;
+      var angle = changeVector.GetAngleBetween(new Vector(1, 0, 0)) * Constants.RAD_TO_DEG * (changeVector.Y < 0 ? -1 : 1);
       var rm = T3D.MatrixFactory.Rotate(-angle * Constants.DEG_TO_RAD, new Vector(0, 0, 1000));
       var pTransformed = rm.Transform(new Point(0, 0, 0) + new Vector(0, 1000, 0));
       var pTransformed1 = rm.Transform(new Point(0, 0, 0) + new Vector(1000, 0, 0));

@@ -79,6 +79,7 @@ namespace NortaRel
             catch (Exception e)
             {
                 e.ToString();
+                return false;
             }
             return true;
         }
@@ -105,49 +106,55 @@ namespace NortaRel
             // Set the new work plane
             workPlane.Begin(olddcs);
 
-            //solid of the plate with booleans of other plates on it
-            Solid solid = this.settings.SelectedPart.GetSolid();
-            List<List<Point>> main_contours = PListOfcontoursOnXZPlane(this.settings.SelectedPart.GetBooleans(), solid.MaximumPoint.Y);
-
-            List<Point> top_contour = Tools.GetTopFace(this.settings.SelectedPart); //Top face contour
-            //Clamping
-            List<Point> part1, part2;
-            if (this.settings.ClampsPosition == 0) //Clamped big ends to big ends and small ends to small ends
+            try
             {
-                part1 = Tools.GetClampContour(top_contour, this.settings.StartPoint, 0, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
-                part2 = Tools.GetClampContour(top_contour, this.settings.EndPoint, 0, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
-            }
-            else if (this.settings.ClampsPosition == 1) //Clamping from other side
-            {
-                double distanceA, distanceB;
-                distanceA = this.settings.StartPoint.X - element_cog.X;
-                distanceB = this.settings.EndPoint.X - element_cog.X;
-                Point part1p = new Point(element_cog.X - distanceA, this.settings.EndPoint.Y, this.settings.EndPoint.Z);
-                Point part2p = new Point(element_cog.X - distanceB, this.settings.StartPoint.Y, this.settings.StartPoint.Z);
-                Point clamp_position_a = Tools.GetMiddlePoint(this.settings.StartPoint, part2p);
-                Point clamp_position_b = Tools.GetMiddlePoint(this.settings.EndPoint, part1p);
+                //solid of the plate with booleans of other plates on it
+                Solid solid = this.settings.SelectedPart.GetSolid();
+                List<List<Point>> main_contours = PListOfcontoursOnXZPlane(this.settings.SelectedPart.GetBooleans(), solid.MaximumPoint.Y);
 
-                //Contours of the boolean parts
-                List<List<Point>> boolean_contours = PListOfBooleansOnXZPlane(top_contour);
+                List<Point> top_contour = Tools.GetTopFace(this.settings.SelectedPart); //Top face contour
+                //Clamping
+                List<Point> part1, part2;
+                if (this.settings.ClampsPosition == 0) //Clamped big ends to big ends and small ends to small ends
+                {
+                    part1 = Tools.GetClampContour(top_contour, this.settings.StartPoint, 0, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
+                    part2 = Tools.GetClampContour(top_contour, this.settings.EndPoint, 0, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
+                }
+                else if (this.settings.ClampsPosition == 1) //Clamping from other side
+                {
+                    double distanceA, distanceB;
+                    distanceA = this.settings.StartPoint.X - element_cog.X;
+                    distanceB = this.settings.EndPoint.X - element_cog.X;
+                    Point part1p = new Point(element_cog.X - distanceA, this.settings.EndPoint.Y, this.settings.EndPoint.Z);
+                    Point part2p = new Point(element_cog.X - distanceB, this.settings.StartPoint.Y, this.settings.StartPoint.Z);
+                    Point clamp_position_a = Tools.GetMiddlePoint(this.settings.StartPoint, part2p);
+                    Point clamp_position_b = Tools.GetMiddlePoint(this.settings.EndPoint, part1p);
 
-                part1 = Tools.GetClampContour(top_contour, clamp_position_a, 0, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
-                part2 = Tools.GetClampContour(top_contour, clamp_position_b, 0, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
-                AnalyzeSelfintersectionAndBooleans(ref part1, ref part2, boolean_contours, element_cog, top_contour);
-            }
-            else
-            {
-                part1 = Tools.GetClampContour(top_contour, element_cog, this.settings.FixedDistance / 2, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
-                part2 = Tools.GetClampContour(top_contour, element_cog, -this.settings.FixedDistance / 2, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
-            }
-            InsertCTPlate(part1);
-            InsertCTPlate(part2);
+                    //Contours of the boolean parts
+                    List<List<Point>> boolean_contours = PListOfBooleansOnXZPlane(top_contour);
 
-            if (this.settings.SideHoleCreate)
-            {
-                InsertSideHoles(part1);
-                InsertSideHoles(part2);
+                    part1 = Tools.GetClampContour(top_contour, clamp_position_a, 0, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
+                    part2 = Tools.GetClampContour(top_contour, clamp_position_b, 0, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
+                    AnalyzeSelfintersectionAndBooleans(ref part1, ref part2, boolean_contours, element_cog, top_contour);
+                }
+                else
+                {
+                    part1 = Tools.GetClampContour(top_contour, element_cog, this.settings.FixedDistance / 2, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
+                    part2 = Tools.GetClampContour(top_contour, element_cog, -this.settings.FixedDistance / 2, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
+                }
+                InsertCTPlate(part1);
+                InsertCTPlate(part2);
+
+                if (this.settings.SideHoleCreate)
+                {
+                    InsertSideHoles(part1);
+                    InsertSideHoles(part2);
+                }
             }
-            workPlane.End(); // End
+            finally
+            {
+                workPlane.End(); // End
+            }
         }
 
         private void InsertSideHoles(List<Point> points)

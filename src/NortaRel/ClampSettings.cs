@@ -69,37 +69,21 @@ internal class ClampSettings
 
     private void FillDataVariables(PluginData data)
     {
-        double fixDistance = GetMidPosition(data.FixDistance, data);
-        double width = data.ClampingWidth;
-        int position = data.ClampsPosition;
-        double distance = data.ClampMinimumDistanceCut;
-        double length = data.ClampingLength;
-        double midLength = data.ClampingMidLength;
-        string name = data.TreatmentName;
-        SurfaceTreatment.SurfaceTypeEnum type = (SurfaceTreatment.SurfaceTypeEnum)(data.TreatmentType + 1);
-        string subType = Tools.GetTreatmentSubTypes(type)[0];
-        string material = data.TreatmentMaterial;
-        SurfaceTreatment.SurfaceColorEnum color = (SurfaceTreatment.SurfaceColorEnum)(data.TreatmentColor + 1);
-        bool sideHoleCreate = data.SideHoleCreate == 1;
-        double holeDepth = data.SideHoleDepth;
-        double holeDistance = data.SideHoleDistance;
-        double holeLength = data.SideHoleLength;
-
-        FixedDistance = fixDistance;
-        ClampingLength = length;
-        ClampingMidLength = midLength;
-        ClampingWidth = width;
-        ClampsPosition = position;
-        MinimumDistanceCut = distance;
-        TreatmentName = name;
-        TreatmentType = type;
-        TreatmentSubtype = subType;
-        TreatmentMaterial = material;
-        TreatmentColor = color;
-        SideHoleCreate = sideHoleCreate;
-        SideHoleDepth = holeDepth;
-        SideHoleDistance = holeDistance;
-        SideHoleLength = holeLength;
+        FixedDistance = GetMidPosition(data.FixDistance, data);
+        ClampingLength = data.ClampingLength;
+        ClampingMidLength = data.ClampingMidLength;
+        ClampingWidth = data.ClampingWidth;
+        ClampsPosition = data.ClampsPosition;
+        MinimumDistanceCut = data.ClampMinimumDistanceCut;
+        TreatmentName = data.TreatmentName;
+        TreatmentType = (SurfaceTreatment.SurfaceTypeEnum)(data.TreatmentType + 1);
+        TreatmentSubtype = Tools.GetTreatmentSubTypes(TreatmentType)[0];
+        TreatmentMaterial = data.TreatmentMaterial;
+        TreatmentColor = (SurfaceTreatment.SurfaceColorEnum)(data.TreatmentColor + 1);
+        SideHoleCreate = data.SideHoleCreate == 1;
+        SideHoleDepth = data.SideHoleDepth;
+        SideHoleDistance = data.SideHoleDistance;
+        SideHoleLength = data.SideHoleLength;
         SideHoleWidth = data.SideHoleWidth;
     }
 

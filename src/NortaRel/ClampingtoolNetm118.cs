@@ -92,14 +92,13 @@ namespace NortaRel
 
             // Calculate Clamping Tool Points
             SetPlane workPlane = new SetPlane(this.settings.ModelInstance);
-            SetPlane localPlaneInUnsafeCode = workPlane;
             Point[] points = new Point[]
             {
                 element_cog,
                 this.settings.StartPoint,
                 this.settings.EndPoint
             };
-            localPlaneInUnsafeCode.Add(points);
+            workPlane.Add(points);
 
             CoordinateSystem olddcs = this.settings.SelectedPart.GetCoordinateSystem(); //store old coordinate system
 
@@ -247,9 +246,8 @@ namespace NortaRel
         /// <param name="topFace">Top face</param>
         private void AnalyzeSelfintersectionAndBooleans(ref List<Point> part1, ref List<Point> part2, List<List<Point>> booleanContourList, Point clampPositionSource, List<Point> topFace)
         {
-            PolygonOperation pCls = new PolygonOperation();
+            PolygonOperation polygonOperation = new PolygonOperation();
             List<Point> referencePointListPart1 = part1;
-            Point clampSource = clampPositionSource;
 
             List<Point> referencePointListPart2 = part2;
             Point minPart2, maxPart2; //Boundary box
@@ -261,12 +259,12 @@ namespace NortaRel
             //Compare points with every boolean contour from booleanContourList
             foreach (List<Point> item in booleanContourList)
             {
-                PolygonOperation.ComparePolygonTypeEnum resultPart1 = pCls.CsCmpTwoPolygons(item,part1);
-                PolygonOperation.ComparePolygonTypeEnum resultPart2 = pCls.CsCmpTwoPolygons(item, part2);
+                PolygonOperation.ComparePolygonTypeEnum resultPart1 = polygonOperation.CsCmpTwoPolygons(item,part1);
+                PolygonOperation.ComparePolygonTypeEnum resultPart2 = polygonOperation.CsCmpTwoPolygons(item, part2);
 
                 Point boolMin, boolMax; //Min and max point of the boolean part
                 Tools.GetMinMax(item, out boolMin, out boolMax);
-                bool compareByMin = Compare.LT(Math.Abs(boolMin.X - clampSource.X), Math.Abs(boolMax.X - clampSource.X));
+                bool compareByMin = Compare.LT(Math.Abs(boolMin.X - clampPositionSource.X), Math.Abs(boolMax.X - clampPositionSource.X));
 
                 if (resultPart1 != PolygonOperation.ComparePolygonTypeEnum.POL_OUTSIDE && item.Count > 2)
                 {
@@ -311,8 +309,8 @@ namespace NortaRel
                     }
                 }
             }
-            if (pCls.CsCmpTwoPolygons(topFace, part1) == PolygonOperation.ComparePolygonTypeEnum.POL_OUTSIDE
-                || pCls.CsCmpTwoPolygons(topFace, part2) == PolygonOperation.ComparePolygonTypeEnum.POL_OUTSIDE)
+            if (polygonOperation.CsCmpTwoPolygons(topFace, part1) == PolygonOperation.ComparePolygonTypeEnum.POL_OUTSIDE
+                || polygonOperation.CsCmpTwoPolygons(topFace, part2) == PolygonOperation.ComparePolygonTypeEnum.POL_OUTSIDE)
             {
                 part1 = Tools.GetClampContour(topFace, this.settings.StartPoint, 0, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
                 part2 = Tools.GetClampContour(topFace, this.settings.EndPoint, 0, this.settings.ClampingLength, this.settings.ClampingWidth, this.settings.ClampingMidLength);
@@ -332,23 +330,23 @@ namespace NortaRel
             }
             for (int i = 0; i < pointListP.Count && extend; i++)
             {
-                int tmpI = (i + 1) % pointListP.Count;
-                Vector extendL = Geo.GetVectorLineSegment(pointListP[tmpI], pointListP[i]);
+                int nextIndex = (i + 1) % pointListP.Count;
+                Vector extendL = Geo.GetVectorLineSegment(pointListP[nextIndex], pointListP[i]);
                 Vector pv = new Vector(extendL.Z, extendL.Y, extendL.X * -1);
-                FindSelfintersection(pointListP, selfintersectionPointsAdd, tolerance, ref extendL, ref pv, i, tmpI);
+                FindSelfintersection(pointListP, selfintersectionPointsAdd, tolerance, ref extendL, ref pv, i, nextIndex);
                 SetPlane wp = new SetPlane(new Model());
-                wp.Add(new Point[] { pointListP[i], pointListP[tmpI] });
+                wp.Add(new Point[] { pointListP[i], pointListP[nextIndex] });
                 wp.Begin(new Point(pointListP[i]), extendL, pv);
                 Point a = new Point(pointListP[i].X, pointListP[i].Y - extendLength, pointListP[i].Z);
-                Point b = new Point(pointListP[tmpI].X, pointListP[tmpI].Y - extendLength, pointListP[tmpI].Z);
+                Point b = new Point(pointListP[nextIndex].X, pointListP[nextIndex].Y - extendLength, pointListP[nextIndex].Z);
                 wp.Add(new Point[] { a, b });
                 wp.End();
                 referencePlaneList.Add(new LineSegment(a, b));
             }
             for (int j = 0; j < referencePlaneList.Count; j++)
             {
-                int tmpI = (j + 1) % referencePlaneList.Count;
-                LineSegment l1 = Intersection.LineToLine(new Line(referencePlaneList[j]), new Line(referencePlaneList[tmpI]));
+                int nextIndex = (j + 1) % referencePlaneList.Count;
+                LineSegment l1 = Intersection.LineToLine(new Line(referencePlaneList[j]), new Line(referencePlaneList[nextIndex]));
                 if (l1 != null && Geo.CompareTwoPoints3D(l1.Point1, l1.Point2))
                 {
                     referencePointList.Add(new Point(l1.Point1));
@@ -358,14 +356,14 @@ namespace NortaRel
 
         }
 
-        private void FindSelfintersection(List<Point> pointListP, bool selfintersectionPointsSide, double tolerance, ref Vector extendV, ref Vector perpendicularV, int i, int tmpI)
+        private void FindSelfintersection(List<Point> pointListP, bool selfintersectionPointsSide, double tolerance, ref Vector extendV, ref Vector perpendicularV, int i, int nextIndex)
         {
             SetPlane wp1 = new SetPlane(new Model());
-            wp1.Add(new Point[] { pointListP[i], pointListP[tmpI] });
+            wp1.Add(new Point[] { pointListP[i], pointListP[nextIndex] });
             wp1.Begin(new Point(pointListP[i]), extendV, perpendicularV);
 
             Point p1 = new Point(pointListP[i].X, pointListP[i].Y - tolerance, pointListP[i].Z);
-            Point p2 = new Point(pointListP[tmpI].X, pointListP[tmpI].Y - tolerance, pointListP[tmpI].Z);
+            Point p2 = new Point(pointListP[nextIndex].X, pointListP[nextIndex].Y - tolerance, pointListP[nextIndex].Z);
 
             wp1.Add(new Point[] { p1, p2 });
             wp1.End();

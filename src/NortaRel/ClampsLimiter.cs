@@ -70,7 +70,7 @@ namespace NortaRel
             {
                 var tPos = new Point(toleratedPosition.X, toleratedPosition.Y, toleratedPosition.Z);
 
-                var setPlane = Geo.GetCoordinateSystemFromPolygon(_solid2dList);
+                var coordinateSystem = Geo.GetCoordinateSystemFromPolygon(_solid2dList);
 
                 var model = new Model();
 
@@ -79,7 +79,7 @@ namespace NortaRel
                 set.Add(new[] { tPos, _minPoint1, _minPoint2, _maxPoint1, _maxPoint2 });
                 set.Add(_solid2dList);
 
-                set.Begin(setPlane);
+                set.Begin(coordinateSystem);
 
                 Tools.GetMinMax(_solid2dList, out var minPointPly, out var maxPointPly);
 

@@ -43,8 +43,8 @@ namespace NortaRel
             GetValuesFromComponent(out Part basePart, out Point manipulatorPoint1, out Point manipulatorPoint2);
             _base = basePart;
             // Get the required inputs for the lifting manipulator preview. Default values are used if not specified.
-            double formHeigth = 0, thickness = 0, extraLength = 0;
-            GetAttributes(ref formHeigth, ref thickness, ref extraLength);
+            double clampingLength = 0, clampingWidth = 0, clampingMidLength = 0;
+            GetAttributes(ref clampingLength, ref clampingWidth, ref clampingMidLength);
 
             // Get top face of the Base Part
             _baseContour = Tools.GetTopFace(_base);
@@ -77,14 +77,14 @@ namespace NortaRel
             if (_contourPoints1.Count != 12)
             {
                 // Create lifting clamps
-                _contourPoints1 = Tools.GetClampContour(_baseContour, manipulatorPoint1, 0, formHeigth, thickness,
-                                                        extraLength);
+                _contourPoints1 = Tools.GetClampContour(_baseContour, manipulatorPoint1, 0, clampingLength, clampingWidth,
+                                                        clampingMidLength);
                 setPlane.Add(_contourPoints1);
             }
 
             if (_contourPoints2.Count != 12)
             {
-                _contourPoints2 = Tools.GetClampContour(_baseContour, manipulatorPoint2, 0, formHeigth, thickness, extraLength);
+                _contourPoints2 = Tools.GetClampContour(_baseContour, manipulatorPoint2, 0, clampingLength, clampingWidth, clampingMidLength);
                 setPlane.Add(_contourPoints2);
             }
 
@@ -111,18 +111,18 @@ namespace NortaRel
             CreateHandles();
         }
 
-        private void GetAttributes(ref double formHeigth, ref double thickness, ref double extraLength)
+        private void GetAttributes(ref double clampingLength, ref double clampingWidth, ref double clampingMidLength)
         {
-            _component.GetAttribute(@"ClampingLength", ref formHeigth);
-            _component.GetAttribute(@"ClampingWidth", ref thickness);
-            _component.GetAttribute(@"ClampingMidLength", ref extraLength);
+            _component.GetAttribute(@"ClampingLength", ref clampingLength);
+            _component.GetAttribute(@"ClampingWidth", ref clampingWidth);
+            _component.GetAttribute(@"ClampingMidLength", ref clampingMidLength);
 
-            if (formHeigth.LE(0))
-                formHeigth = 600;
-            if (extraLength.LE(0))
-                extraLength = 200.0; // Default extraLength
-            if (thickness.LE(0))
-                thickness = 100.0; // Default thickness
+            if (clampingLength.LE(0))
+                clampingLength = 600;
+            if (clampingMidLength.LE(0))
+                clampingMidLength = 200.0; // Default clamping mid length
+            if (clampingWidth.LE(0))
+                clampingWidth = 100.0; // Default clamping width
         }
 
         private void CreateHandles()
@@ -147,7 +147,7 @@ namespace NortaRel
                 Point point2 = Tools.GetMiddlePoint(_contourPoints2);
 
                 ComponentInput input = new ComponentInput();
-                bool ret = input.AddInputObject(_base);
+                input.AddInputObject(_base);
                 input.AddTwoInputPositions(point1, point2);
                 _component.SetComponentInput(input);
                 _component.Modify();
@@ -241,10 +241,8 @@ namespace NortaRel
             // Calculate translation
             if (recalculate)
             {
-                Vector3 startPointPosition = e.StartLocation;
                 Vector3 translation = e.Translation;
                 // calculate the new position and send it to manipulator.
-                Point point1 = new Point(startPointPosition.X, startPointPosition.Y, startPointPosition.Z);
                 Vector moveV = new Vector(translation.X, translation.Y, translation.Z);
                 
                 // New positions of the clamps are calculated here based on the drag event.
@@ -305,9 +303,8 @@ namespace NortaRel
 
         private void HandleDragEnded(ITranslationHandle sender, HandleDragEndedEventArgs e)
         {
-            bool interrupted = e.Interrupted;
             {
-                if (!interrupted)
+                if (!e.Interrupted)
                 {
                     Vector3 translation = e.Translation;
                     bool recalculate = (translation.Length > 1);
@@ -315,10 +312,7 @@ namespace NortaRel
                         return;
 
                     // Calculate translation
-                    Vector3 lowerPointPosition = e.StartLocation;
-                    Vector3 translation2 = e.Translation;
-                    Point point = new Point(lowerPointPosition.X, lowerPointPosition.Y, lowerPointPosition.Z);
-                    Vector vector = new Vector(translation2.X, translation2.Y, translation2.Z);
+                    Vector vector = new Vector(translation.X, translation.Y, translation.Z);
 
                     // new positions of the clamps are calculated here based on the drag event.
 
@@ -378,9 +372,9 @@ namespace NortaRel
             Point plateDirectionPoint1 = new Point(); // Origin.
             Point plateDirectionPoint2 = new Point(0, 0, 1);
 
-            Point test = Projection.PointToPlane(cog, new GeometricPlane(Geo.GetCoordinateSystemFromPolygon(_baseContour)));
+            Point cogOnTopFace = Projection.PointToPlane(cog, new GeometricPlane(Geo.GetCoordinateSystemFromPolygon(_baseContour)));
 
-            LineSegment line = new LineSegment(new Point(DrawPoint1.X - 500000, DrawPoint1.Y, DrawPoint1.Z), new Point(DrawPoint2.X + 500000, DrawPoint2.Y, DrawPoint2.Z));
+            LineSegment line = new LineSegment(new Point(DrawPoint1.X - Tools.BigDistance, DrawPoint1.Y, DrawPoint1.Z), new Point(DrawPoint2.X + Tools.BigDistance, DrawPoint2.Y, DrawPoint2.Z));
             LineSegment baseLine = Tools.GetExtremePoints(Tools.CutLineByPolygon(line, _baseContour, true));
 
             Point startPoint;
@@ -405,8 +399,8 @@ namespace NortaRel
             }
 
             Vector lineVector = new Vector(endPoint - startPoint);
-            GeometricPlane plane = new GeometricPlane(startPoint, new Vector((100.0), (0.0), (0.0)));
-            Line line1 = new Line(test, lineVector);
+            GeometricPlane plane = new GeometricPlane(startPoint, new Vector(100.0, 0.0, 0.0));
+            Line line1 = new Line(cogOnTopFace, lineVector);
             startPoint = Intersection.LineToPlane(line1, plane);
             plane.Origin = DrawPoint1;
             DrawPoint1 = Intersection.LineToPlane(line1, plane);
@@ -417,7 +411,7 @@ namespace NortaRel
 
 
             // Points used for the measures.
-            setPlane.Add(plateDirectionPoint1, plateDirectionPoint2, test, startPoint, endPoint, DrawPoint1, DrawPoint2);
+            setPlane.Add(plateDirectionPoint1, plateDirectionPoint2, cogOnTopFace, startPoint, endPoint, DrawPoint1, DrawPoint2);
             setPlane.End();
 
             // Position and points
@@ -425,7 +419,7 @@ namespace NortaRel
             Vector3 endPosition = new Vector3(endPoint.X, endPoint.Y, endPoint.Z);
             Vector3 dimPosition1 = new Vector3(DrawPoint1.X, DrawPoint1.Y, DrawPoint1.Z);
             Vector3 dimPosition2 = new Vector3(DrawPoint2.X, DrawPoint2.Y, DrawPoint2.Z);
-            Vector3 Position = new Vector3(test.X, test.Y, test.Z);
+            Vector3 Position = new Vector3(cogOnTopFace.X, cogOnTopFace.Y, cogOnTopFace.Z);
             Vector plateDirectionV = new Vector(plateDirectionPoint2 - plateDirectionPoint1);
             UnitVector3 direction = new UnitVector3(plateDirectionV.X, plateDirectionV.Y, plateDirectionV.Z);
             DimensionManipulator dimensionManipulator1 = new DimensionManipulator(_component, dimPosition1, Position, direction); //from edge
@@ -468,9 +462,9 @@ namespace NortaRel
         private void Manipulator_MeasureChanged(DimensionManipulatorBase manipulator)
         {
             // Get attributes from the lifting clamps.
-            double formHeigth = 0, thickness = 0, extraLength = 0;
+            double clampingLength = 0, clampingWidth = 0, clampingMidLength = 0;
             double dimension = manipulator.Dimension;        
-            GetAttributes(ref formHeigth, ref thickness, ref extraLength);
+            GetAttributes(ref clampingLength, ref clampingWidth, ref clampingMidLength);
 
             Tuple<int, Vector3> tag = (Tuple<int, Vector3>) manipulator.Tag;
             Point point = new Point(tag.Item2.X, tag.Item2.Y, tag.Item2.Z);
@@ -487,12 +481,12 @@ namespace NortaRel
 
             if (tag.Item1 == 0 || tag.Item1 == 2)
             {
-                _contourPoints1 = Tools.GetClampContour(_baseContour, point+vector, 0, formHeigth, thickness, extraLength);
+                _contourPoints1 = Tools.GetClampContour(_baseContour, point+vector, 0, clampingLength, clampingWidth, clampingMidLength);
                 setPlane.Add(_contourPoints1);
             }
             else if (tag.Item1 == 1 || tag.Item1 == 3)
             {
-                _contourPoints2 = Tools.GetClampContour(_baseContour, point + vector, 0, formHeigth, thickness, extraLength);
+                _contourPoints2 = Tools.GetClampContour(_baseContour, point + vector, 0, clampingLength, clampingWidth, clampingMidLength);
                 setPlane.Add(_contourPoints2);
             }
 

@@ -393,8 +393,7 @@ namespace NortaRel
         private void cbTreatmentType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             cbTreatmentSubtype.Items.Clear();
-            int value = (cbTreatmentType.SelectedIndex + 1);
-            SurfaceTreatment.SurfaceTypeEnum type = (SurfaceTreatment.SurfaceTypeEnum)value;
+            SurfaceTreatment.SurfaceTypeEnum type = (SurfaceTreatment.SurfaceTypeEnum)(cbTreatmentType.SelectedIndex + 1);
             List<string> listSubTypes = Tools.GetTreatmentSubTypes(type);
 
             foreach (string subType in listSubTypes)

@@ -153,7 +153,7 @@ namespace NortaRel
 
             for (int i = 0; i < polygon.Count; i++)
             {
-                newPolygon.Add(new Point(polygon[i] + (Point)moveVector));
+                newPolygon.Add(new Point(polygon[i] + moveVector));
             }
 
             return newPolygon;
@@ -161,15 +161,15 @@ namespace NortaRel
 
         public static List<LineSegment> CutLineByPolygon(LineSegment lineSegment, List<Point> polygon, bool returnInside)
         {
-            SetPlane _ = new SetPlane(new Tekla.Structures.Model.Model());
-            _.Add(lineSegment);
-            _.Add(polygon);
+            SetPlane workPlane = new SetPlane(new Tekla.Structures.Model.Model());
+            workPlane.Add(lineSegment);
+            workPlane.Add(polygon);
 
-            _.Begin(pelnovel.Geo.GetCoordinateSystemFromPolygon(polygon));
+            workPlane.Begin(pelnovel.Geo.GetCoordinateSystemFromPolygon(polygon));
             var returnPoints = pelnovel.Geo.CutLineByPolygon2D(lineSegment, polygon, returnInside, false);
-            _.Add(returnPoints);
+            workPlane.Add(returnPoints);
 
-            _.End();
+            workPlane.End();
             return returnPoints;
         }
 
@@ -186,15 +186,15 @@ namespace NortaRel
             clampContour.Add(clampLine.Point1);
 
             lineVector.Normalize(clampWidth);
-            clampContour.Add(clampContour[clampContour.Count - 1] + (Point)lineVector);
+            clampContour.Add(clampContour[clampContour.Count - 1] + lineVector);
 
             line2Vector.Normalize((clampLength - clampMidLength) / 2);
-            clampContour.Add(clampContour[clampContour.Count - 1] + (Point)line2Vector);
+            clampContour.Add(clampContour[clampContour.Count - 1] + line2Vector);
 
             lineVector.Normalize(clampLength2 - 2 * clampWidth);
-            clampContour.Add(clampContour[clampContour.Count - 1] + (Point)lineVector);
+            clampContour.Add(clampContour[clampContour.Count - 1] + lineVector);
 
-            clampContour.Add(clampContour[clampContour.Count - 1] - (Point)line2Vector);
+            clampContour.Add(clampContour[clampContour.Count - 1] - line2Vector);
 
             clampContour.Add(clampLine.Point2);
 
@@ -202,14 +202,14 @@ namespace NortaRel
 
             lineVector.Normalize(clampWidth);
             clampContour.Add(clampContour[clampContour.Count - 1]
-            - (Point)lineVector);
+            - lineVector);
 
-            clampContour.Add(clampContour[clampContour.Count - 1] - (Point)line2Vector);
+            clampContour.Add(clampContour[clampContour.Count - 1] - line2Vector);
 
             lineVector.Normalize(clampLength2 - 2 * clampWidth);
-            clampContour.Add(clampContour[clampContour.Count - 1] - (Point)lineVector);
+            clampContour.Add(clampContour[clampContour.Count - 1] - lineVector);
 
-            clampContour.Add(clampContour[clampContour.Count - 1] + (Point)line2Vector);
+            clampContour.Add(clampContour[clampContour.Count - 1] + line2Vector);
 
             clampContour.Add(clampLine2.Point1);
 
@@ -218,9 +218,9 @@ namespace NortaRel
 
         public static List<Point> GetTopFace(Part hollowCore)
         {
-            SetPlane _ = new SetPlane(new Tekla.Structures.Model.Model());
-            _.Add(hollowCore);
-            _.Begin(hollowCore.GetCoordinateSystem());
+            SetPlane workPlane = new SetPlane(new Tekla.Structures.Model.Model());
+            workPlane.Add(hollowCore);
+            workPlane.Begin(hollowCore.GetCoordinateSystem());
 
             Tekla.Structures.Model.Solid solid = hollowCore.GetSolid();
             PlaneSolidIntersect psi = new PlaneSolidIntersect(new Tekla.Structures.Model.Model());
@@ -231,8 +231,8 @@ namespace NortaRel
 
             var result = psi.PlaneIntersectList(hollowCore, p1, p2, p3, Tekla.Structures.Model.Solid.SolidCreationTypeEnum.NORMAL);
 
-            _.Add(result);
-            _.End();
+            workPlane.Add(result);
+            workPlane.End();
 
             return result[0];
         }
@@ -284,27 +284,27 @@ namespace NortaRel
         private static void CutPlane(List<Point> polygon, Point positionPoint, double offsetCogHeight, double distantToPositionPoint, double clampLength, out LineSegment out1, out LineSegment out2)
         {
             Point line1Start = new Point(positionPoint.X - distantToPositionPoint + clampLength / 2, offsetCogHeight, -BigDistance);
-            Point line1End = new Point(positionPoint.X - distantToPositionPoint + clampLength / 2, offsetCogHeight, 500000);
+            Point line1End = new Point(positionPoint.X - distantToPositionPoint + clampLength / 2, offsetCogHeight, BigDistance);
 
             Point line2Start = new Point(positionPoint.X - distantToPositionPoint - clampLength / 2, offsetCogHeight, -BigDistance);
-            Point line2End = new Point(positionPoint.X - distantToPositionPoint - clampLength / 2, offsetCogHeight, 500000);
+            Point line2End = new Point(positionPoint.X - distantToPositionPoint - clampLength / 2, offsetCogHeight, BigDistance);
 
             LineSegment line1 = new LineSegment(line1Start, line1End);
             LineSegment line2 = new LineSegment(line2Start, line2End);
 
 
             {
-                SetPlane _ = new SetPlane(new Model());
-                _.Add(line1, line2);
-                _.Add(polygon);
+                SetPlane workPlane = new SetPlane(new Model());
+                workPlane.Add(line1, line2);
+                workPlane.Add(polygon);
 
-                _.Begin(pelnovel.Geo.GetCoordinateSystemFromPolygon(polygon));
+                workPlane.Begin(pelnovel.Geo.GetCoordinateSystemFromPolygon(polygon));
 
                 var returnedList = pelnovel.Geo.CutLineByPolygon2D(line1, polygon, true, false);
                 var returnedList2 = pelnovel.Geo.CutLineByPolygon2D(line2, polygon, true, false);
-                _.Add(returnedList);
-                _.Add(returnedList2);
-                _.End();
+                workPlane.Add(returnedList);
+                workPlane.Add(returnedList2);
+                workPlane.End();
 
                 out1 = GetExtremePoints(returnedList);
                 out2 = GetExtremePoints(returnedList2);

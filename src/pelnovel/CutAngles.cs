@@ -191,45 +191,45 @@ namespace pelnovel
       Point botPoint = null;
       Point adjustedTopIntersect = null;
       Point adjustedBottomIntersect = null;
-      var x0z = new Vector(100, 0, 0);
-      var x0y = new Vector(0, 100, 0);
-      var xy0 = new Vector(0, 0, 100);
-      var HZLoWhole = new GeometricPlane(loPoint, x0z, xy0);
-      var HZUpWhole = new GeometricPlane(upPoint, x0z, xy0);
-      var intersectionLine = Intersection.PlaneToPlane(plane, HZUpWhole);
-      var intersectionLine2 = Intersection.PlaneToPlane(plane, HZLoWhole);
+      var xAxis = new Vector(100, 0, 0);
+      var yAxis = new Vector(0, 100, 0);
+      var zAxis = new Vector(0, 0, 100);
+      var HZLoWhole = new GeometricPlane(loPoint, xAxis, zAxis);
+      var HZUpWhole = new GeometricPlane(upPoint, xAxis, zAxis);
+      var upLine = Intersection.PlaneToPlane(plane, HZUpWhole);
+      var loLine = Intersection.PlaneToPlane(plane, HZLoWhole);
 
-      if (intersectionLine != null && intersectionLine2 != null)
+      if (upLine != null && loLine != null)
       {
         try
         {
-          var XYLo = new GeometricPlane(upPoint, x0z, x0y);
-          var XYLoFlip = new GeometricPlane(loPoint, x0z, x0y);
-          var XZZero = new GeometricPlane(loPoint, xy0, x0y);
-          var XZMax = new GeometricPlane(upPoint, xy0, x0y);
-          topPoint = Intersection.LineToPlane(intersectionLine, XYLo);
-          botPoint = Intersection.LineToPlane(intersectionLine, XYLoFlip);
-          adjustedBottomIntersect = Intersection.LineToPlane(intersectionLine2, XYLoFlip);
-          adjustedTopIntersect = Intersection.LineToPlane(intersectionLine2, XYLo);
+          var XYUp = new GeometricPlane(upPoint, xAxis, yAxis);
+          var XYLo = new GeometricPlane(loPoint, xAxis, yAxis);
+          var YZLo = new GeometricPlane(loPoint, zAxis, yAxis);
+          var YZUp = new GeometricPlane(upPoint, zAxis, yAxis);
+          topPoint = Intersection.LineToPlane(upLine, XYUp);
+          botPoint = Intersection.LineToPlane(upLine, XYLo);
+          adjustedBottomIntersect = Intersection.LineToPlane(loLine, XYLo);
+          adjustedTopIntersect = Intersection.LineToPlane(loLine, XYUp);
 
           if (topPoint == null)
           {
-            topPoint = Intersection.LineToPlane(intersectionLine, XZZero);
+            topPoint = Intersection.LineToPlane(upLine, YZLo);
           }
 
           if (botPoint == null)
           {
-            botPoint = Intersection.LineToPlane(intersectionLine, XZMax);
+            botPoint = Intersection.LineToPlane(upLine, YZUp);
           }
 
           if (adjustedBottomIntersect == null)
           {
-            adjustedBottomIntersect = Intersection.LineToPlane(intersectionLine2, XZMax);
+            adjustedBottomIntersect = Intersection.LineToPlane(loLine, YZUp);
           }
 
           if (adjustedTopIntersect == null)
           {
-            adjustedTopIntersect = Intersection.LineToPlane(intersectionLine2, XZZero);
+            adjustedTopIntersect = Intersection.LineToPlane(loLine, YZLo);
           }
         }
         catch (System.Exception)
@@ -243,25 +243,25 @@ namespace pelnovel
         var xzVec = new Vector(100, 0, 100);
         var xzNormal = Geo.GetNormalVectorInPlane(topNormal, xzVec);
         var narrowNormal = new Vector(adjustedTopIntersect - topPoint).GetNormal();
-        var nearPlane = Geo.GetNormalVectorInPlane(topNormal, narrowNormal);
+        var nearNormal = Geo.GetNormalVectorInPlane(topNormal, narrowNormal);
 
-        if (Compare.GT(xzNormal.X, 0) && flipMethod == 1)
+        if (Compare.GT(xzNormal.X, 0) && flipMethod == FirstFlipMethod)
         {
           xzNormal *= -1;
         }
-        else if (Compare.LT(xzNormal.X, 0) && flipMethod == 2)
+        else if (Compare.LT(xzNormal.X, 0) && flipMethod == SecondFlipMethod)
         {
           xzNormal *= -1;
         }
 
-        var faceAngle = GetAngleDegree(x0z.GetAngleBetween(topNormal));
-        var orientationAngle = GetOrientationAngle(nearPlane, xzNormal);
+        var faceAngle = GetAngleDegree(xAxis.GetAngleBetween(topNormal));
+        var orientationAngle = GetOrientationAngle(nearNormal, xzNormal);
 
-        if (flipMethod == 1)
+        if (flipMethod == FirstFlipMethod)
         {
           faceAngle = 180 - faceAngle;
 
-          if (GetTopSide(topPoint, botPoint, adjustedBottomIntersect, flipMethod) == 1)
+          if (GetTopSide(topPoint, botPoint, adjustedBottomIntersect, flipMethod) == TopSideAbove)
           {
             EndTopSaw1 = faceAngle;
             EndTopBevel1 = orientationAngle;
@@ -294,7 +294,7 @@ namespace pelnovel
         }
         else
         {
-          if (GetTopSide(topPoint, botPoint, adjustedBottomIntersect, flipMethod) == 1)
+          if (GetTopSide(topPoint, botPoint, adjustedBottomIntersect, flipMethod) == TopSideAbove)
           {
             StartTopSaw1 = faceAngle;
             StartTopBevel1 = orientationAngle;
@@ -332,21 +332,21 @@ namespace pelnovel
 
     private List<Polygon> getStandingPolygons(List<Polygon> faces, Point loPoint, Point upPoint)
     {
-      var nextSquare = new List<Polygon>();
-      nextSquare.AddRange(faces);
+      var remaining = new List<Polygon>();
+      remaining.AddRange(faces);
       var horizontals = new List<Polygon>();
 
-      while (nextSquare.Count > 0)
+      while (remaining.Count > 0)
       {
         var vertical = new List<Polygon>();
-        var firstPoly = nextSquare[0];
+        var firstPoly = remaining[0];
         vertical.Add(firstPoly);
-        nextSquare.RemoveAt(0);
-        ColinearCheck(ref vertical, ref nextSquare, loPoint, upPoint);
+        remaining.RemoveAt(0);
+        ColinearCheck(ref vertical, ref remaining, loPoint, upPoint);
 
         if (vertical.Count > 1)
         {
-          ColinearCheck(ref vertical, ref nextSquare, loPoint, upPoint);
+          ColinearCheck(ref vertical, ref remaining, loPoint, upPoint);
 
           if (vertical.Count == 3)
           {
@@ -376,18 +376,18 @@ namespace pelnovel
       return horizontals;
     }
 
-    private void ColinearCheck(ref List<Polygon> vertical, ref List<Polygon> nextSquare, Point loPoint, Point upPoint)
+    private void ColinearCheck(ref List<Polygon> vertical, ref List<Polygon> remaining, Point loPoint, Point upPoint)
     {
-      for (var i = 0; i < nextSquare.Count; i++)
+      for (var i = 0; i < remaining.Count; i++)
       {
         for (var j = 0; j < vertical.Count; j++)
         {
-          var sameLine = LeftOrRight(vertical[j], nextSquare[i], loPoint, upPoint);
+          var sameLine = LeftOrRight(vertical[j], remaining[i], loPoint, upPoint);
 
           if (sameLine)
           {
-            vertical.Add(nextSquare[i]);
-            nextSquare.RemoveAt(i);
+            vertical.Add(remaining[i]);
+            remaining.RemoveAt(i);
             return;
           }
         }
@@ -399,7 +399,7 @@ namespace pelnovel
     /// </summary>
     private List<Polygon> getFacePolygons(FaceEnumerator faces, List<Polygon> box)
     {
-      var nonAligned = new List<Polygon>();
+      var polygons = new List<Polygon>();
 
       while (faces.MoveNext())
       {
@@ -419,17 +419,17 @@ namespace pelnovel
 
           if (polygon.Points.Count > 2)
           {
-            nonAligned.Add(polygon);
+            polygons.Add(polygon);
           }
         }
       }
 
-      return nonAligned;
+      return polygons;
     }
 
     private List<Polygon> findExteriorPolygons(List<Polygon> blocks, List<Polygon> box, Part part)
     {
-      var outsidePoints = new List<Polygon>();
+      var exteriorPolygons = new List<Polygon>();
 
       foreach (var block in blocks)
       {
@@ -453,12 +453,12 @@ namespace pelnovel
 
           if (!Parallel.LineToPlane(line, blockFacePlane) || isDrillPoint(block, part))
           {
-            outsidePoints.Add(block);
+            exteriorPolygons.Add(block);
           }
         }
       }
 
-      return outsidePoints;
+      return exteriorPolygons;
     }
 
     private GeometricPlane GetPlane(Polygon polygon)
@@ -606,21 +606,21 @@ namespace pelnovel
 
     private bool colinearFaces(Polygon poly1, Polygon poly2)
     {
-      bool equal = false;
+      bool sharesPoint = false;
 
       foreach (Point point in poly2.Points)
       {
         if (poly1.Points.Contains(point))
         {
-          equal = true;
+          sharesPoint = true;
           break;
         }
       }
 
-      return equal;
+      return sharesPoint;
     }
 
-    private bool LeftOrRight(Polygon testPoly, Polygon poly, Point testPoint, Point testPoi2nt2)
+    private bool LeftOrRight(Polygon testPoly, Polygon poly, Point loPoint, Point upPoint)
     {
       bool intersect = false;
 
@@ -628,7 +628,7 @@ namespace pelnovel
       {
         if (testPoly.Points.Contains(point))
         {
-          intersect = Compare.GT(point.X, testPoint.X) && Compare.LT(point.X, testPoi2nt2.X);
+          intersect = Compare.GT(point.X, loPoint.X) && Compare.LT(point.X, upPoint.X);
 
           if (!intersect)
           {
@@ -642,7 +642,7 @@ namespace pelnovel
 
     private bool isSamePlane(Polygon testPolygon, Polygon basePolygon)
     {
-      var returnBool = true;
+      var samePlane = true;
       var localPlane = new SetPlane(new Model());
       localPlane.Add(new Polygon[] { testPolygon, basePolygon });
       localPlane.Begin(Converter(Geo.ConvertPolygon(basePolygon)));
@@ -651,7 +651,7 @@ namespace pelnovel
       {
         if (Compare.GT(Math.Abs(point.Z), 1))
         {
-          returnBool = false;
+          samePlane = false;
 
           break;
         }
@@ -659,7 +659,7 @@ namespace pelnovel
 
       localPlane.End();
 
-      return returnBool;
+      return samePlane;
     }
 
     /// <summary>
@@ -692,10 +692,9 @@ namespace pelnovel
 
       if (points.Count > 2)
       {
-        var points1 = points[1];
         var v1 = new Vector(points[0] - points[1]);
-        var v2 = new Vector((points[2] - points[1]) as Point);
-        cs = new CoordinateSystem(points1, v1, v2);
+        var v2 = new Vector(points[2] - points[1]);
+        cs = new CoordinateSystem(points[1], v1, v2);
       }
 
       return cs;
@@ -703,29 +702,29 @@ namespace pelnovel
 
     private int GetTopSide(Point p1, Point p2, Point p3, int method)
     {
-      var isAbove = 1;
+      var topSide = TopSideAbove;
       var plane = new GeometricPlane(p1, new Vector(p2 - p1), new Vector(p3 - p1));
 
-      if ((method == 1 && Compare.LT(plane.Normal.X, 0)) || (method == 2 && Compare.GT(plane.Normal.X, 0)))
+      if ((method == FirstFlipMethod && Compare.LT(plane.Normal.X, 0)) || (method == SecondFlipMethod && Compare.GT(plane.Normal.X, 0)))
       {
         plane.Normal *= -1;
       }
 
       if (Compare.LT(plane.Normal.Z, 0))
       {
-        isAbove = 2;
+        topSide = TopSideBelow;
       }
 
-      return isAbove;
+      return topSide;
     }
 
     private double GetOrientationAngle(Vector v1, Vector v2)
     {
       var angle = 0.0;
       var degree = GetAngleDegree(v1.GetAngleBetween(v2));
-      var flipoff = v1.GetNormal().Cross(v2.GetNormal()).GetNormal();
+      var crossNormal = v1.GetNormal().Cross(v2.GetNormal()).GetNormal();
 
-      if (Compare.GT(flipoff.Y, 0))
+      if (Compare.GT(crossNormal.Y, 0))
       {
         angle = 360 - degree;
       }
@@ -739,13 +738,13 @@ namespace pelnovel
 
     private double GetAngleDegree(double radian)
     {
-      return radian * (180 / System.Math.PI);
+      return radian * Constants.RAD_TO_DEG;
     }
 
     private int GetFlipMethod(Part part)
     {
-      var flipMethod = 1;
-      var plane1 = new GeometricPlane(new Point(), new Vector(100, 0, 0), new Vector(0, 100, 0));
+      var flipMethod = FirstFlipMethod;
+      var xyPlane = new GeometricPlane(new Point(), new Vector(100, 0, 0), new Vector(0, 100, 0));
       var localPlane = new SetPlane(new Model());
       localPlane.Begin(part.GetCoordinateSystem());
       var min = part.GetSolid().MinimumPoint;
@@ -758,12 +757,12 @@ namespace pelnovel
       localPlane.Add(new Point[] { stand1.Point1, stand1.Point2, stand2.Point1, stand2.Point2 });
       localPlane.End();
 
-      if (Intersection.LineSegmentToPlane(stand2, plane1) == null &&
-            Intersection.LineSegmentToPlane(stand1, plane1) == null &&
+      if (Intersection.LineSegmentToPlane(stand2, xyPlane) == null &&
+            Intersection.LineSegmentToPlane(stand1, xyPlane) == null &&
              !Compare.ZR(stand1.Point1.Z) && !Compare.ZR(stand1.Point2.Z) && !Compare.ZR(stand2.Point1.Z) &&
              !Compare.ZR(stand2.Point2.Z))
       {
-        flipMethod = 2;
+        flipMethod = SecondFlipMethod;
       }
 
       return flipMethod;

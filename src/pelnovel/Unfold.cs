@@ -81,17 +81,17 @@ namespace pelnovel
                     {
                         ArrayList pointList = ((RebarGeometry)geometryList[i]).Shape.Points;
                         double closestLength = double.MaxValue;
-                        int closestPoint = -1;
+                        int closestPointIndex = -1;
                         for (int j = 0; j < pointList.Count - 1; j++)
                         {
                             double dist = Geo.GetDistanceBetweenTwoLineSegments3D((Point)pointList[j], (Point)pointList[j + 1], lineSegmentList[lineSegmentList.Count - 1].Point1, lineSegmentList[lineSegmentList.Count - 1].Point2, false);
                             if (dist < closestLength && DoPointsHaveTheSameLengthAsIntersectionPointHelper((Point)pointList[j], (Point)pointList[j + 1], lineSegmentList[0].Point1, lineSegmentList[0].Point2))
                             {
                                 closestLength = dist;
-                                closestPoint = j + 1;
+                                closestPointIndex = j + 1;
                             }
                         }
-                        if (closestPoint == -1)
+                        if (closestPointIndex == -1)
                         {
                             for (int j = 0; j < pointList.Count - 1; j++)
                             {
@@ -101,16 +101,16 @@ namespace pelnovel
                                     if (dist < closestLength)
                                     {
                                         closestLength = dist;
-                                        closestPoint = j + 1;
+                                        closestPointIndex = j + 1;
                                     }
                                 }
                             }
                         }
-                        if (closestPoint == -1)
+                        if (closestPointIndex == -1)
                             lineSegmentList.Add(RebarGeometryToLineSegment((RebarGeometry)geometryList[i], model, true, 1));
                         else
                         {
-                            lineSegmentList.Add(RebarGeometryToLineSegment((RebarGeometry)geometryList[i], model, false, closestPoint));
+                            lineSegmentList.Add(RebarGeometryToLineSegment((RebarGeometry)geometryList[i], model, false, closestPointIndex));
                         }
                     }
                     else
@@ -137,9 +137,9 @@ namespace pelnovel
             double xPosition = 0;
             double crossOffset = 0;
             double yScaleFactor = 0;
-            double xCrossScaleFactor = 0;
-            double xScaleFactor = 0;
-            double xScaleFactor2 = 0;
+            double firstCrossXLength = 0;
+            double firstCrossDistance = 0;
+            double lastCrossDistance = 0;
             double longitudinalOffset = 0;
             double leftOverHangCross = rebarMesh.LeftOverhangCross;
             ArrayList crossGeometryList = rebarMesh.GetRebarGeometries(true);
@@ -170,11 +170,11 @@ namespace pelnovel
             double halfDiameterSum = (diameters[crossWireIndexes[0]] / 2) + (diameters[longitudinalWireIndexes[0]] / 2);
 
 
-            xCrossScaleFactor = GetXLengthUsingClosedPolylineHelper(roundedPointsOfFirstHooking.ToArray(), crossGeometries[crossWireIndexes[0]][0], crossGeometries[crossWireIndexes[0]][1], out xScaleFactor, halfDiameterSum);
-            double xScaleFactor3 = GetXLengthUsingClosedPolylineHelper(roundedPointsOfFirstHooking.ToArray(), crossGeometries[crossWireIndexes[crossWireIndexes.Count - 1]][0], crossGeometries[crossWireIndexes[crossWireIndexes.Count - 1]][1], out xScaleFactor2, halfDiameterSum);
+            firstCrossXLength = GetXLengthUsingClosedPolylineHelper(roundedPointsOfFirstHooking.ToArray(), crossGeometries[crossWireIndexes[0]][0], crossGeometries[crossWireIndexes[0]][1], out firstCrossDistance, halfDiameterSum);
+            double lastCrossXLength = GetXLengthUsingClosedPolylineHelper(roundedPointsOfFirstHooking.ToArray(), crossGeometries[crossWireIndexes[crossWireIndexes.Count - 1]][0], crossGeometries[crossWireIndexes[crossWireIndexes.Count - 1]][1], out lastCrossDistance, halfDiameterSum);
 
-            xPosition = Math.Min(xCrossScaleFactor, xScaleFactor3);
-            yScaleFactor = ReturnMaxBetweenTwoVales(Math.Max(xScaleFactor, halfDiameterSum), Math.Max(xScaleFactor2, halfDiameterSum));
+            xPosition = Math.Min(firstCrossXLength, lastCrossXLength);
+            yScaleFactor = ReturnSmallerByAbsoluteValue(Math.Max(firstCrossDistance, halfDiameterSum), Math.Max(lastCrossDistance, halfDiameterSum));
 
             if (rebarMesh.CrossBarLocation == Tekla.Structures.Model.RebarMesh.RebarMeshCrossBarLocationEnum.LOCATION_ABOVE)
                 yScaleFactor *= -1;
@@ -260,7 +260,7 @@ namespace pelnovel
                 Point pointRebarOne = (Point)((RebarGeometry)crossGeometryList[i]).Shape.Points[0];
                 Point pointRebarTwo = (Point)((RebarGeometry)crossGeometryList[i]).Shape.Points[1];
                 Point closestPoint = Intersect.IntersectionPointBetweenTwoLinesegments3D(pointRebarOne, pointRebarTwo, unfoldPointOne, unfoldPointTwo, true);
-                Point closestPointOnClosedPath = GetClosestPointOnClosePolyline(pointRebarOne, pointRebarTwo, closestPoint);
+                Point closestPointOnClosedPath = GetClosestPointOnLine(pointRebarOne, pointRebarTwo, closestPoint);
                 double xDiffLimiting = closestPointOnClosedPath.X - unfoldPointOne.X;
 
                 LineSegment tempLineSegment = new LineSegment();
@@ -271,15 +271,15 @@ namespace pelnovel
                 tempLineSegment.Point1.Y = pointRebarOne.Y;
                 tempLineSegment.Point2.Y = pointRebarTwo.Y;
                 double dist = Geo.GetDistanceBeetveenTwoPoints3D(pointRebarOne, pointRebarTwo);
-                Point[] pointsRazor;
-                pointsRazor = Geo.GetClosestPointsBetweenTwoLineSegments3D(tempLineSegment.Point1, tempLineSegment.Point2, unfoldPointOne, unfoldPointTwo, false);
+                Point[] closestPoints;
+                closestPoints = Geo.GetClosestPointsBetweenTwoLineSegments3D(tempLineSegment.Point1, tempLineSegment.Point2, unfoldPointOne, unfoldPointTwo, false);
 
                 SetPlane setPlaneCutRebar = new SetPlane(model);
                 Point furthestPoint = tempLineSegment.Point2;
                 furthestPoint.Y++;
 
                 //Creates unfolding plane for long plank on which hooking is connected
-                setPlaneCutRebar.Begin(pointsRazor[0], tempLineSegment.Point2, pointsRazor[1]);
+                setPlaneCutRebar.Begin(closestPoints[0], tempLineSegment.Point2, closestPoints[1]);
                 Point leftLowerPoint = new Point(-leftOverHangCross, 0, 0);
                 Point rightLowerPoint = new Point(dist + leftLowerPoint.X, 0, 0);
                 setPlaneCutRebar.Add(new Point[] { leftLowerPoint, rightLowerPoint });
@@ -418,7 +418,7 @@ namespace pelnovel
         /// <param name="first"></param>
         /// <param name="second"></param>
         /// <returns>The double of two with the smaller absolute value.</returns>
-        private static double ReturnMaxBetweenTwoVales(double first, double second)
+        private static double ReturnSmallerByAbsoluteValue(double first, double second)
         {
             if (Compare.LT(Math.Abs(first), Math.Abs(second)))
                 return first;
@@ -433,30 +433,23 @@ namespace pelnovel
         ///<param name="points">Points of polyline</param>
         ///<param name="lineOnePoint"></param>
         ///<param name="lineTwoPoint"></param>
-        ///<param name="availablePoint">Minimum distance a polyline segment must have from the line.</param>
+        ///<param name="minimumDistance">Minimum distance a polyline segment must have from the line.</param>
         ///<returns>The returned double is the line segment length measured with the measured polyline.</returns>
-        private static double GetXLengthUsingClosedPolylineHelper(Point[] points, Point lineOnePoint, Point lineTwoPoint, out double distance, double availablePoint)
+        private static double GetXLengthUsingClosedPolylineHelper(Point[] points, Point lineOnePoint, Point lineTwoPoint, out double distance, double minimumDistance)
         {
             int lineSegmentIndex = 0;
-            double maxValue = double.MaxValue;
+            double smallestDistance = double.MaxValue;
             for (int i = 0; i < points.Length - 1; i++)
             {
-                LineSegment currentLineSegment = new LineSegment();
-                LineSegment tempLineSegment = new LineSegment();
-                currentLineSegment.Point1 = points[i];
-                currentLineSegment.Point2 = points[i + 1];
-                tempLineSegment.Point1 = lineOnePoint;
-                tempLineSegment.Point2 = lineTwoPoint;
-
-                double tempDistance = Geo.GetDistanceBetweenTwoLineSegments3D(tempLineSegment.Point1, tempLineSegment.Point2, currentLineSegment.Point1, currentLineSegment.Point2, true);
-                if (Compare.LT(tempDistance, maxValue) && Compare.GE(tempDistance, availablePoint))
+                double tempDistance = Geo.GetDistanceBetweenTwoLineSegments3D(lineOnePoint, lineTwoPoint, points[i], points[i + 1], true);
+                if (Compare.LT(tempDistance, smallestDistance) && Compare.GE(tempDistance, minimumDistance))
                 {
                     lineSegmentIndex = i;
-                    maxValue = tempDistance;
+                    smallestDistance = tempDistance;
                 }
             }
             Point closestPoint = Intersect.IntersectionPointBetweenTwoLinesegments3D(points[lineSegmentIndex], points[lineSegmentIndex + 1], lineOnePoint, lineTwoPoint, true);
-            Point closestPointOnClosedPath = GetClosestPointOnClosePolyline(points[lineSegmentIndex], points[lineSegmentIndex + 1], closestPoint);
+            Point closestPointOnClosedPath = GetClosestPointOnLine(points[lineSegmentIndex], points[lineSegmentIndex + 1], closestPoint);
 
             distance = Geo.GetDistanceBeetveenTwoPoints3D(closestPoint, closestPointOnClosedPath) * 2;
             double xDistance = 0;
@@ -471,17 +464,17 @@ namespace pelnovel
         /// <summary>
         /// Transforms ArrayList of RebarGeometries into list of polylines. Saves each instance path's bending radius and diameter to a list of ArrayLists and double. Saves index of instance path that has exactly 2 points into <paramref name="shortPolylines"/> list and saves index of every other instance path into <paramref name="longPolylines"/> list. 
         /// </summary>
-        /// <param name="cRebarGeometryList"></param>
+        /// <param name="rebarGeometryList"></param>
         /// <param name="longPolylines"></param>
         /// <param name="shortPolylines"></param>
         /// <param name="bendingRadiuses"></param>
         /// <param name="diameters"></param>
         /// <returns>Polylines of RebarGeometries.</returns>
-        private static List<Point[]> GetRebarMeshOriginalClosedPolygonsHelper(ArrayList cRebarGeometryList, ref List<int> longPolylines, ref List<int> shortPolylines, ref List<ArrayList> bendingRadiuses, ref List<double> diameters)
+        private static List<Point[]> GetRebarMeshOriginalClosedPolygonsHelper(ArrayList rebarGeometryList, ref List<int> longPolylines, ref List<int> shortPolylines, ref List<ArrayList> bendingRadiuses, ref List<double> diameters)
         {
-            List<Point[]> rstOutput = new List<Point[]>();
+            List<Point[]> polylines = new List<Point[]>();
             int currentIndex = 0;
-            foreach (RebarGeometry c in cRebarGeometryList)
+            foreach (RebarGeometry c in rebarGeometryList)
             {
                 bendingRadiuses.Add(c.BendingRadiuses);
                 diameters.Add(c.Diameter);
@@ -495,17 +488,17 @@ namespace pelnovel
                     {
                         currentPoints.Add(point);
                     }
-                    rstOutput.Add(currentPoints.ToArray());
+                    polylines.Add(currentPoints.ToArray());
 
                 }
                 else
                 {
                     shortPolylines.Add(currentIndex);
-                    rstOutput.Add(new Point[] { (Point)c.Shape.Points[0], (Point)c.Shape.Points[1] });
+                    polylines.Add(new Point[] { (Point)c.Shape.Points[0], (Point)c.Shape.Points[1] });
                 }
                 currentIndex++;
             }
-            return rstOutput;
+            return polylines;
         }
 
         /// <summary>
@@ -515,12 +508,12 @@ namespace pelnovel
         /// <returns>Returns the sum of distances between consecutive polyline points.</returns>
         private static double GetTotalLengthBetweenPolylinePoints(List<Point> polylinePointList)
         {
-            double rstResult = 0;
+            double totalLength = 0;
             for (int i = 0; i < polylinePointList.Count - 1; i++)
             {
-                rstResult += Geo.GetDistanceBeetveenTwoPoints3D(polylinePointList[i], polylinePointList[i + 1]);
+                totalLength += Geo.GetDistanceBeetveenTwoPoints3D(polylinePointList[i], polylinePointList[i + 1]);
             }
-            return rstResult;
+            return totalLength;
         }
 
         /// <summary>
@@ -568,7 +561,7 @@ namespace pelnovel
         /// <param name="pointTwo"></param>
         /// <param name="closestPoint"></param>
         /// <returns>Returns the projection of <paramref name="closestPoint"/> on the line.</returns>
-        private static Point GetClosestPointOnClosePolyline(Point pointOne, Point pointTwo, Point closestPoint)
+        private static Point GetClosestPointOnLine(Point pointOne, Point pointTwo, Point closestPoint)
         {
             Vector tempVector = new Vector(closestPoint - pointOne);
             Vector lineSegmentVector = new Vector(pointTwo - pointOne);
@@ -594,8 +587,8 @@ namespace pelnovel
             else
             {
                 double xPosition = 0;
-                double yPosition = 0;
-                int pointech = pointIndex;
+                double unfoldedLength = 0;
+                int segmentEndIndex = pointIndex;
                 LineSegment tempLineSegment = new LineSegment();
                 SetPlane setPlane = new SetPlane(model);
                 #region
@@ -611,24 +604,24 @@ namespace pelnovel
                 setPlane.RemoveAllPoints();
 
                 List<Point> roundedPointsOfOriginalHooking = Geo.RoundPath2D(pointList, rebarGeometry.BendingRadiuses, rebarGeometry.Diameter);
-                yPosition = GetTotalLengthBetweenPolylinePoints(roundedPointsOfOriginalHooking);
+                unfoldedLength = GetTotalLengthBetweenPolylinePoints(roundedPointsOfOriginalHooking);
                 if (isItUnfolded)
                 {
-                    pointech = GetGreatestLengthBetweenTwoPolylinePoints(rebarGeometry.Shape);
+                    segmentEndIndex = GetGreatestLengthBetweenTwoPolylinePoints(rebarGeometry.Shape);
                 }
 
-                xPosition = CalculateDifferenceInXCoordinates(rebarGeometry, pointech);
+                xPosition = CalculateDifferenceInXCoordinates(rebarGeometry, segmentEndIndex);
 
                 SetPlane setPlaneCutRebar = new SetPlane(model);
 
-                Point genericPointTemp = new Point((Point)pointList[pointech - 1]);
+                Point genericPointTemp = new Point(pointList[segmentEndIndex - 1]);
                 genericPointTemp.Z = genericPointTemp.Z + 10;
-                setPlaneCutRebar.Add(new Point[] { pointList[pointech - 1], pointList[pointech] });
-                setPlaneCutRebar.Begin(pointList[pointech - 1], pointList[pointech], genericPointTemp);
+                setPlaneCutRebar.Add(new Point[] { pointList[segmentEndIndex - 1], pointList[segmentEndIndex] });
+                setPlaneCutRebar.Begin(pointList[segmentEndIndex - 1], pointList[segmentEndIndex], genericPointTemp);
 
-                tempLineSegment.Point1 = new Point(0, pointList[pointech - 1].Y, pointList[pointech].Z);
+                tempLineSegment.Point1 = new Point(0, pointList[segmentEndIndex - 1].Y, pointList[segmentEndIndex].Z);
                 tempLineSegment.Point1.X -= xPosition;
-                tempLineSegment.Point2 = new Point(yPosition - xPosition, tempLineSegment.Point1.Y, tempLineSegment.Point1.Z);
+                tempLineSegment.Point2 = new Point(unfoldedLength - xPosition, tempLineSegment.Point1.Y, tempLineSegment.Point1.Z);
 
                 setPlaneCutRebar.RemoveAllPoints();
                 setPlaneCutRebar.Add(new Tekla.Structures.Geometry3d.Point[] { tempLineSegment.Point1, tempLineSegment.Point2 });

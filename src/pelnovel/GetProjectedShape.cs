@@ -13,18 +13,18 @@ namespace pelnovel
     {
         public static bool GetShape(Tekla.Structures.Identifier partId, ref List<Polygon> resultShapePolygons)
         {
-            Model temp = new Model();
-            var ModelObject = temp.SelectModelObject(partId);
-            if (!(ModelObject is Part)) return false;
-            return GetShape(ModelObject as Part, ref resultShapePolygons);
+            Model model = new Model();
+            var modelObject = model.SelectModelObject(partId);
+            if (!(modelObject is Part)) return false;
+            return GetShape(modelObject as Part, ref resultShapePolygons);
         }
 
         public static bool GetShape(Tekla.Structures.Identifier partId, CoordinateSystem coordinateSystem, ref List<Polygon> resultShapePolygons)
         {
-            Model temp = new Model();
-            var ModelObject = temp.SelectModelObject(partId);
-            if (!(ModelObject is Part)) return false;
-            return GetShape(ModelObject as Part, coordinateSystem, ref resultShapePolygons);
+            Model model = new Model();
+            var modelObject = model.SelectModelObject(partId);
+            if (!(modelObject is Part)) return false;
+            return GetShape(modelObject as Part, coordinateSystem, ref resultShapePolygons);
         }
 
         public static bool GetShape(Part part, CoordinateSystem coordinateSystem, ref List<Polygon> resultShapePolygons)
@@ -98,16 +98,16 @@ namespace pelnovel
 
             var projectedPolygonLineSegmentList = PolygonBuilder.ToLineSegments(projectedShapePolygonList);
 
-            var filteredUnsidePolygonLSList = PolygonBuilder.RemoveDuplicateSegments(projectedPolygonLineSegmentList);
+            var filteredSegmentList = PolygonBuilder.RemoveDuplicateSegments(projectedPolygonLineSegmentList);
 
             do
             {
-                pointList = ShapeGeometry.GetConvexHullPoints(filteredUnsidePolygonLSList);
-                polygonLineSegmentList = ShapeGeometry.FindMatchingSegments(filteredUnsidePolygonLSList, pointList, ref firstPoint);
+                pointList = ShapeGeometry.GetConvexHullPoints(filteredSegmentList);
+                polygonLineSegmentList = ShapeGeometry.FindMatchingSegments(filteredSegmentList, pointList, ref firstPoint);
 
                 if (polygonLineSegmentList.Count == 0)
                 {
-                    var connectedLineSegmentList = PolygonBuilder.GetSegmentsTouchingPoint(pointList[0], filteredUnsidePolygonLSList);
+                    var connectedLineSegmentList = PolygonBuilder.GetSegmentsTouchingPoint(pointList[0], filteredSegmentList);
                     var firstLineSegment = ShapeGeometry.SelectNextSegment(pointList[0], pointList[1], connectedLineSegmentList);
                     firstPoint = ShapeGeometry.GetOtherEndPoint(firstLineSegment, pointList[0]);
                     polygonLineSegmentList.Add(firstLineSegment);
@@ -115,12 +115,12 @@ namespace pelnovel
 
                 try
                 {
-                    var linkedLineSegmentList = ShapeGeometry.BuildOutline(filteredUnsidePolygonLSList, polygonLineSegmentList, firstPoint);
+                    var linkedLineSegmentList = ShapeGeometry.BuildOutline(filteredSegmentList, polygonLineSegmentList, firstPoint);
 
-                    var arrayListPointsPolygonList = ShapeGeometry.GetOrderedPointList(firstPoint, linkedLineSegmentList);
-                    shapePolygon.Points = arrayListPointsPolygonList;
+                    var outlinePoints = ShapeGeometry.GetOrderedPointList(firstPoint, linkedLineSegmentList);
+                    shapePolygon.Points = outlinePoints;
 
-                    PolygonBuilder.RemoveSegmentsInsidePolygon(filteredUnsidePolygonLSList, shapePolygon);
+                    PolygonBuilder.RemoveSegmentsInsidePolygon(filteredSegmentList, shapePolygon);
                     PolygonOperation.RemoveUnnecessaryPolygonPoints(shapePolygon);
 
                     resultShapePolygons.Add(shapePolygon);
@@ -130,22 +130,22 @@ namespace pelnovel
                 {
                     success = false;
                 }
-            } while (filteredUnsidePolygonLSList.Count != 0 && success);
+            } while (filteredSegmentList.Count != 0 && success);
 
             return success;
         }
 
         private static class PolygonBuilder
         {
-            public static void RemoveSegmentsInsidePolygon(List<LineSegment> LineSegmentList, Polygon polygon)
+            public static void RemoveSegmentsInsidePolygon(List<LineSegment> lineSegmentList, Polygon polygon)
             {
-                for (int i = LineSegmentList.Count - 1; i > -1; i--)
+                for (int i = lineSegmentList.Count - 1; i > -1; i--)
                 {
-                    var inside = Geo.IsPointInsidePolygon2D(polygon, LineSegmentList[i].Point1, true);
+                    var inside = Geo.IsPointInsidePolygon2D(polygon, lineSegmentList[i].Point1, true);
 
                     if (!inside) continue;
 
-                    LineSegmentList.RemoveAt(i);
+                    lineSegmentList.RemoveAt(i);
                 }
             }
 
@@ -190,9 +190,9 @@ namespace pelnovel
 
             public static List<Polygon> GetPolygonsFromSolidOnPlane(Solid solid, GeometricPlane projectionPlane)
             {
-                List<Polygon> polygonPaneList = new List<Polygon>();
+                List<Polygon> polygonList = new List<Polygon>();
                 Polygon polygon = new Polygon();
-                ArrayList arrayList = new ArrayList();
+                ArrayList faceNormals = new ArrayList();
 
                 Face face;
                 FaceEnumerator faceEnumerator = solid.GetFaceEnumerator();
@@ -201,7 +201,7 @@ namespace pelnovel
                     face = faceEnumerator.Current;
                     if (face == null) continue;
 
-                    arrayList.Add(face.Normal);
+                    faceNormals.Add(face.Normal);
 
                     int loopIndex = 0;
                     LoopEnumerator loopEnumerator = face.GetLoopEnumerator();
@@ -222,14 +222,14 @@ namespace pelnovel
 
                                 polygon.Points.Add(newProjectedPoint);
                             }
-                            polygonPaneList.Add(polygon);
+                            polygonList.Add(polygon);
                             polygon = new Polygon();
                         }
                         loopIndex++;
                     }
                 }
 
-                return polygonPaneList;
+                return polygonList;
             }
 
             public static List<LineSegment> RemoveDuplicateSegments(List<LineSegment> lineSegmentList2D)
@@ -238,15 +238,15 @@ namespace pelnovel
                 {
                     for (int j = lineSegmentList2D.Count - 1; j > i; j--)
                     {
-                        bool v = Geo.CompareTwoLinesSegment2D(lineSegmentList2D[i], lineSegmentList2D[j]);
-                        if (!v) continue;
+                        bool same = Geo.CompareTwoLinesSegment2D(lineSegmentList2D[i], lineSegmentList2D[j]);
+                        if (!same) continue;
                         lineSegmentList2D.RemoveAt(j);
                     }
                 }
                 for (int i = lineSegmentList2D.Count - 1; i > -1; i--)
                 {
-                    bool v = Geo.CompareTwoPoints2D(lineSegmentList2D[i].Point1, lineSegmentList2D[i].Point2);
-                    if (!v) continue;
+                    bool same = Geo.CompareTwoPoints2D(lineSegmentList2D[i].Point1, lineSegmentList2D[i].Point2);
+                    if (!same) continue;
                     lineSegmentList2D.RemoveAt(i);
                 }
                 return lineSegmentList2D;
@@ -255,16 +255,16 @@ namespace pelnovel
 
         private static class ShapeGeometry
         {
-            public static double GetAngleAtPoint(LineSegment firsLineSegment2D, Point secondPoint, LineSegment secondLineSegment2D)
+            public static double GetAngleAtPoint(LineSegment firstLineSegment, Point secondPoint, LineSegment secondLineSegment2D)
             {
-                var firstPoint = GetOppositePoint(secondPoint, firsLineSegment2D);
+                var firstPoint = GetOppositePoint(secondPoint, firstLineSegment);
                 var vector1 = new Vector(secondPoint - firstPoint);
 
                 var orth = new Vector(vector1.Y, -vector1.X, 0);
 
-                var commonPoint = GetOppositePoint(secondPoint, secondLineSegment2D);
+                var thirdPoint = GetOppositePoint(secondPoint, secondLineSegment2D);
 
-                var secondVectorLS = new Vector(commonPoint - secondPoint);
+                var secondVectorLS = new Vector(thirdPoint - secondPoint);
 
                 var orthAngle = GetAngleInDegrees(orth, secondVectorLS);
                 var angle = GetAngleInDegrees(vector1, secondVectorLS);
@@ -277,19 +277,19 @@ namespace pelnovel
                 return angle;
             }
 
-            public static List<double> GetAnglesToSegments(LineSegment firsLineSegment2D, Point secondPoint, List<LineSegment> secondLineSegment2D)
+            public static List<double> GetAnglesToSegments(LineSegment firstLineSegment, Point secondPoint, List<LineSegment> otherLineSegments)
             {
                 var angles = new List<double>();
-                var firstPoint = GetOppositePoint(secondPoint, firsLineSegment2D);
+                var firstPoint = GetOppositePoint(secondPoint, firstLineSegment);
                 var vector1 = new Vector(secondPoint - firstPoint);
 
                 var orth = new Vector(vector1.Y, -vector1.X, 0);
 
-                foreach (var otherLineSegment in secondLineSegment2D)
+                foreach (var otherLineSegment in otherLineSegments)
                 {
-                    var commonPoint = GetOppositePoint(secondPoint, otherLineSegment);
+                    var thirdPoint = GetOppositePoint(secondPoint, otherLineSegment);
 
-                    var secondVectorLS = new Vector(commonPoint - secondPoint);
+                    var secondVectorLS = new Vector(thirdPoint - secondPoint);
 
                     double orthAngle = GetAngleInDegrees(orth, secondVectorLS);
                     double angle = GetAngleInDegrees(vector1, secondVectorLS);
@@ -308,9 +308,9 @@ namespace pelnovel
                 return angles;
             }
 
-            public static Point GetOtherEndPoint(LineSegment firsLineSegment2D, Point point)
+            public static Point GetOtherEndPoint(LineSegment lineSegment, Point point)
             {
-                return Geo.CompareTwoPoints2D(point, firsLineSegment2D.Point1) ? firsLineSegment2D.Point2 : firsLineSegment2D.Point1;
+                return Geo.CompareTwoPoints2D(point, lineSegment.Point1) ? lineSegment.Point2 : lineSegment.Point1;
             }
 
             public static LineSegment SelectNextSegment(Point commonPoint, Point nextPoint, List<LineSegment> lineSegmentList)
@@ -367,9 +367,7 @@ namespace pelnovel
                 if (Geo.CompareTwoPoints2D(firstPoint, linkedLineSegmentList[0].Point1))
                 {
                     var tempPoint = new Point(linkedLineSegmentList[0].Point1);
-                    LineSegment restoreLineSegment = linkedLineSegmentList[0];
-                    Point tempPoint2 = linkedLineSegmentList[0].Point2;
-                    restoreLineSegment.Point1 = tempPoint2;
+                    linkedLineSegmentList[0].Point1 = linkedLineSegmentList[0].Point2;
                     linkedLineSegmentList[0].Point2 = tempPoint;
                 }
 
@@ -390,9 +388,7 @@ namespace pelnovel
                 if (Geo.CompareTwoPoints2D(firstPoint, linkedLineSegmentList[0].Point1))
                 {
                     var tempPoint = new Point(linkedLineSegmentList[0].Point1);
-                    LineSegment restoreLineSegment = linkedLineSegmentList[0];
-                    Point tempPoint2 = linkedLineSegmentList[0].Point2;
-                    restoreLineSegment.Point1 = tempPoint2;
+                    linkedLineSegmentList[0].Point1 = linkedLineSegmentList[0].Point2;
                     linkedLineSegmentList[0].Point2 = tempPoint;
                 }
 
@@ -407,7 +403,7 @@ namespace pelnovel
                 return polygonPointList;
             }
 
-            public static List<LineSegment> BuildOutline(List<LineSegment> unsidePolygonLSList, List<LineSegment> lSFMPolygonPoint, Point startPoint)
+            public static List<LineSegment> BuildOutline(List<LineSegment> segmentList, List<LineSegment> hullSegments, Point startPoint)
             {
                 List<LineSegment> resultLinedSegmentList = new List<LineSegment>();
                 LineSegment candidateSegment = new LineSegment();
@@ -424,16 +420,16 @@ namespace pelnovel
                 bool found = false;
                 int iteration = 0;
 
-                resultLinedSegmentList.Add(lSFMPolygonPoint[0]);
-                LineSegment lineSegment = lSFMPolygonPoint[0];
-                lSFMPolygonPoint.RemoveAt(0);
+                resultLinedSegmentList.Add(hullSegments[0]);
+                LineSegment lineSegment = hullSegments[0];
+                hullSegments.RemoveAt(0);
                 Point endPoint = GetOppositePoint(commonPoint, lineSegment);
                 LineSegment closingSegment = new LineSegment(endPoint, startPoint);
 
                 bool goOn;
                 do
                 {
-                    if (TakeSegmentAtPoint(lSFMPolygonPoint, commonPoint, ref lineSegment))
+                    if (TakeSegmentAtPoint(hullSegments, commonPoint, ref lineSegment))
                     {
                         double angle = GetAngleAtPoint(resultLinedSegmentList[resultLinedSegmentList.Count - 1], commonPoint, lineSegment);
                         if (Compare.EQ(-180, angle))
@@ -459,7 +455,7 @@ namespace pelnovel
                         switch (searchMode)
                         {
                             case 0:
-                                candidates = GetSegmentsAtPoint(commonPoint, unsidePolygonLSList);
+                                candidates = GetSegmentsAtPoint(commonPoint, segmentList);
                                 angles = GetAnglesToSegments(lineSegment, commonPoint, candidates);
                                 bestSegments = GetSegmentsWithMaxAngle(candidates, angles);
                                 candidateSegment = GetLongestSegment(bestSegments);
@@ -471,14 +467,14 @@ namespace pelnovel
 
                             case 2:
                             default:
-                                candidates = GetCandidateSegments(unsidePolygonLSList, lineSegment, commonPoint);
+                                candidates = GetCandidateSegments(segmentList, lineSegment, commonPoint);
                                 angles = GetAnglesToSegments(lineSegment, commonPoint, candidates);
                                 bestSegments = GetSegmentsWithMaxAngle(candidates, angles);
                                 candidateSegment = GetLongestSegment(bestSegments);
                                 break;
                         }
 
-                        intersections = GetIntersections(unsidePolygonLSList, candidateSegment, commonPoint, ref overlaps);
+                        intersections = GetIntersections(segmentList, candidateSegment, commonPoint, ref overlaps);
 
                         if (intersections.Segments.Count > 0)
                         {
@@ -548,7 +544,7 @@ namespace pelnovel
                     }
 
                     iteration++;
-                    if (iteration > 2 * unsidePolygonLSList.Count) throw new ShapeException(StringResolver.LookupString(84252));
+                    if (iteration > 2 * segmentList.Count) throw new ShapeException(StringResolver.LookupString(84252));
 
                     if (Geo.CompareTwoPoints2D(commonPoint, endPoint))
                         goOn = false;
@@ -854,31 +850,31 @@ namespace pelnovel
                 return result;
             }
 
-            private static bool IsValidTurn(LineSegment firstPointMainLs, Point pointOfMainLs, LineSegment secondPointMainLs)
+            private static bool IsValidTurn(LineSegment mainSegment, Point crossPoint, LineSegment crossingSegment)
             {
-                var neScalar = true;
-                var vector1 = new Vector(firstPointMainLs.Point2 - firstPointMainLs.Point1);
-                var vector2 = new Vector(pointOfMainLs - firstPointMainLs.Point1);
+                var isValid = true;
+                var vector1 = new Vector(mainSegment.Point2 - mainSegment.Point1);
+                var vector2 = new Vector(crossPoint - mainSegment.Point1);
                 var angle = GetAngleInDegrees(vector1, vector2);
-                var point = GetOppositePoint(pointOfMainLs, secondPointMainLs);
-                var rotationByte = new Vector(vector1.Y, -vector1.X, 0);
-                if (!Compare.GT(angle, 0)) return neScalar;
+                var point = GetOppositePoint(crossPoint, crossingSegment);
+                var orth = new Vector(vector1.Y, -vector1.X, 0);
+                if (!Compare.GT(angle, 0)) return isValid;
 
-                vector2 = new Vector(point - pointOfMainLs);
-                var orthAngle = GetAngleInDegrees(rotationByte, vector2);
+                vector2 = new Vector(point - crossPoint);
+                var orthAngle = GetAngleInDegrees(orth, vector2);
                 var angle2 = GetAngleInDegrees(vector1, vector2);
                 angle = Compare.LE(orthAngle, 90) ? angle2 * -1 : angle2;
 
                 if (Compare.LE(angle, 0) || Compare.GE(angle, 90))
                 {
-                    neScalar = false;
+                    isValid = false;
                 }
-                return neScalar;
+                return isValid;
             }
 
-            private static bool IsNotEndPoint(LineSegment actualLS, Point point)
+            private static bool IsNotEndPoint(LineSegment lineSegment, Point point)
             {
-                return !Geo.CompareTwoPoints2D(point, actualLS.Point1) && !Geo.CompareTwoPoints2D(point, actualLS.Point2);
+                return !Geo.CompareTwoPoints2D(point, lineSegment.Point1) && !Geo.CompareTwoPoints2D(point, lineSegment.Point2);
             }
 
             private static void RemoveDuplicatePoints(IList list)

@@ -160,14 +160,14 @@ namespace pelnovel
                     if (line != null && line.Contains("{section"))
                     {
                         // Parse to subsection
-                        string section = GetLanguage(line);
+                        string language = GetLanguage(line);
                         var subKeyValuePairs = new Dictionary<string, string>();
                         ParseLanguage(streamReader, ref subKeyValuePairs);
 
                         foreach (var pair in subKeyValuePairs)
                         {
                             if (!ContainsKey(pair.Key)) Add(pair.Key, new Dictionary<string, string>());
-                            if (!this[pair.Key].ContainsKey(section)) this[pair.Key].Add(section, pair.Value);
+                            if (!this[pair.Key].ContainsKey(language)) this[pair.Key].Add(language, pair.Value);
                         }
                     }
                 }
@@ -210,13 +210,13 @@ namespace pelnovel
 
                 DataGridView datagridView = (DataGridView)control;
 
-                var dateLocalizerBuilder = new PropertyLocalizer(StringResolver.LookupString(4298));
-                var defaultLocalizerBuilder = new PropertyLocalizer(StringResolver.LookupString(4295));
+                var headerTextLocalizer = new PropertyLocalizer(StringResolver.LookupString(4298));
+                var toolTipTextLocalizer = new PropertyLocalizer(StringResolver.LookupString(4295));
 
                 for (int i = 0; i < datagridView.Columns.Count; i++)
                 {
-                    dateLocalizerBuilder.LocalizeProperty(instance, datagridView.Columns[i]);
-                    defaultLocalizerBuilder.LocalizeProperty(instance, datagridView.Columns[i]);
+                    headerTextLocalizer.LocalizeProperty(instance, datagridView.Columns[i]);
+                    toolTipTextLocalizer.LocalizeProperty(instance, datagridView.Columns[i]);
                 }
 
                 foreach (DataGridViewColumn dataGridViewColumn in datagridView.Columns)
@@ -378,19 +378,19 @@ namespace pelnovel
                     q.Enqueue(item);
                 }
 
-                PropertyLocalizer dateLocalizerBuilder = new PropertyLocalizer(StringResolver.LookupString(4538));
-                PropertyLocalizer defaultLocalizerBuilder = new PropertyLocalizer(StringResolver.LookupString(4295));
+                PropertyLocalizer textLocalizer = new PropertyLocalizer(StringResolver.LookupString(4538));
+                PropertyLocalizer toolTipTextLocalizer = new PropertyLocalizer(StringResolver.LookupString(4295));
                 while (q.Count > 0)
                 {
                     ToolStripItem item = q.Dequeue();
-                    defaultLocalizerBuilder.LocalizeProperty(instance, item);
-                    dateLocalizerBuilder.LocalizeProperty(instance, item);
+                    toolTipTextLocalizer.LocalizeProperty(instance, item);
+                    textLocalizer.LocalizeProperty(instance, item);
 
                     if (item is ToolStripDropDownItem)
                     {
-                        foreach (ToolStripItem drop in ((ToolStripDropDownItem)item).DropDownItems)
+                        foreach (ToolStripItem dropDownItem in ((ToolStripDropDownItem)item).DropDownItems)
                         {
-                            q.Enqueue(drop);
+                            q.Enqueue(dropDownItem);
                         }
                     }
                     else if (item is ToolStripComboBox)
@@ -401,10 +401,10 @@ namespace pelnovel
                         {
                             try
                             {
-                                string tmp = instance.GetKeyText((string)combo.Items[i]);
-                                if (tmp != null)
+                                string localizedText = instance.GetKeyText((string)combo.Items[i]);
+                                if (localizedText != null)
                                 {
-                                    combo.Items[i] = tmp;
+                                    combo.Items[i] = localizedText;
                                 }
                             }
                             catch (Exception)
@@ -717,11 +717,11 @@ namespace pelnovel
         /// Parses value in format VariableName = Value, finds variables used in value with format %VariableName% and replaces them with already parsed values.
         /// </summary>
         /// <param name="variableName">Variable name to return the value for</param>
-        /// <param name="pair">Pair contains list of lines where pair[i] = "VariableName = Value"</param>
+        /// <param name="lines">List of lines where lines[i] = "VariableName = Value"</param>
         /// <returns>Parsed value as string type</returns>
-        private string GetPairValue(string variableName, string[] pair)
+        private string GetPairValue(string variableName, string[] lines)
         {
-            string result = pair.FirstOrDefault(x => x.Trim().StartsWith(StringResolver.LookupString(4334) + variableName));
+            string result = lines.FirstOrDefault(x => x.Trim().StartsWith(StringResolver.LookupString(4334) + variableName));
             if (result != null)
                 try
                 {
@@ -730,7 +730,7 @@ namespace pelnovel
                     while (pos >= 0)
                     {
                         int pos2 = result.IndexOf('%', pos + 1);
-                        string s = GetPairValue(result.Substring(pos + 1, pos2 - pos - 1), pair);
+                        string s = GetPairValue(result.Substring(pos + 1, pos2 - pos - 1), lines);
                         result = result.Replace(result.Substring(pos, pos2 - pos + 1), s);
                         pos = result.IndexOf('%');
                     }
@@ -775,7 +775,7 @@ namespace pelnovel
                         typeof(TextBox),
                         typeof(TabPage),
                     };
-            RegisterMenuLocalizer(new LocalizeHandler(new ControlLocalizers.PropertyLocalizer(StringResolver.LookupString(4538)).LocalizeProperty), singleTextControlTypes);
+            RegisterLocalizer(new LocalizeHandler(new ControlLocalizers.PropertyLocalizer(StringResolver.LookupString(4538)).LocalizeProperty), singleTextControlTypes);
 
             Type[] menuControlTypes =
                     {
@@ -784,7 +784,7 @@ namespace pelnovel
                         typeof(ContextMenu),
                     };
 
-            RegisterMenuLocalizer(new LocalizeHandler(ControlLocalizers.LocalizeToolStrip), menuControlTypes);
+            RegisterLocalizer(new LocalizeHandler(ControlLocalizers.LocalizeToolStrip), menuControlTypes);
 
             Type[] listControlTypes =
                     {
@@ -795,19 +795,19 @@ namespace pelnovel
                         typeof(ListView),
                         typeof(TreeView)
                     };
-            RegisterMenuLocalizer(new LocalizeHandler(ControlLocalizers.LocalizeListControls), listControlTypes);
+            RegisterLocalizer(new LocalizeHandler(ControlLocalizers.LocalizeListControls), listControlTypes);
 
             Type[] gridControlTypes =
                     {
                         typeof(DataGridView),
                     };
-            RegisterMenuLocalizer(new LocalizeHandler(ControlLocalizers.LocalizeDataGrid), gridControlTypes);
+            RegisterLocalizer(new LocalizeHandler(ControlLocalizers.LocalizeDataGrid), gridControlTypes);
 
             Type[] otherControlTypes =
                     {
                         typeof(ImageListComboBox),
                     };
-            RegisterMenuLocalizer(new LocalizeHandler(ControlLocalizers.LocalizeImageListComboBox), otherControlTypes);
+            RegisterLocalizer(new LocalizeHandler(ControlLocalizers.LocalizeImageListComboBox), otherControlTypes);
 
             Type[] unsupportedControlTypes =
                     {
@@ -816,7 +816,7 @@ namespace pelnovel
                        typeof(HScrollBar),
                        typeof(VScrollBar),
                     };
-            RegisterMenuLocalizer(null, unsupportedControlTypes);
+            RegisterLocalizer(null, unsupportedControlTypes);
         }
 
         /// <summary>
@@ -826,10 +826,8 @@ namespace pelnovel
         /// <param name="file">Path to either native localization file, or 'dotNet apps' localization file</param>
         private void FetchTeklaPaths(string file)
         {
-            string property_TeklaStructuresEnvironments = StringResolver.LookupString(4541);
-            Misc.GetTeklaAdvancedOption(property_TeklaStructuresEnvironments, ref _installPath);
-            string property_ApplicationStartupPath = StringResolver.LookupString(4553);
-            Misc.GetTeklaAdvancedOption(property_ApplicationStartupPath, ref _tsLlfPath);
+            Misc.GetTeklaAdvancedOption(StringResolver.LookupString(4541), ref _installPath);
+            Misc.GetTeklaAdvancedOption(StringResolver.LookupString(4553), ref _tsLlfPath);
 
             if (string.IsNullOrWhiteSpace(_tsLlfPath) || string.IsNullOrWhiteSpace(_installPath))
             {
@@ -958,7 +956,7 @@ namespace pelnovel
         /// </summary>
         /// <param name="action">Localization method (must be typeof(LocalizeHandler))</param>
         /// <param name="uiElementTypes">Control types array</param>
-        private void RegisterMenuLocalizer(LocalizeHandler action, params Type[] uiElementTypes)
+        private void RegisterLocalizer(LocalizeHandler action, params Type[] uiElementTypes)
         {
             foreach (Type uiElementType in uiElementTypes)
             {

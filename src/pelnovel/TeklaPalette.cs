@@ -636,9 +636,9 @@ namespace pelnovel
             return colorItem;
         }
 
-        void SetColorToEditBox(Object ms, EventArgs e)
+        void SetColorToEditBox(Object sender, EventArgs e)
         {
-            if (ms is ToolStripMenuItem item)
+            if (sender is ToolStripMenuItem item)
             {
                 tbActiveTextBox.Text = item.Tag.ToString();
                 SetAttrValue(tbActiveTextBox, item.Tag.ToString());
@@ -674,7 +674,7 @@ namespace pelnovel
                 Cursor = Cursors.Default
             };
             btn.MouseClick += OpenPallete;
-            Label btnColor = new Label
+            Label colorLabel = new Label
             {
                 Parent = textBox,
                 Name = textBox.Name + "Color",
@@ -687,7 +687,7 @@ namespace pelnovel
             };
             
 
-            btnColor.Visible = false;
+            colorLabel.Visible = false;
 
             textBox.TextChanged += TextChangedDesignateColor;            
         }
@@ -700,9 +700,9 @@ namespace pelnovel
         }
         void ChangeColorTB(TextBox tb)
         {
-            Control[] fontctrl = tb.Controls.Find(tb.Name + "Color", true);
+            Control[] colorLabels = tb.Controls.Find(tb.Name + "Color", true);
 
-            if (fontctrl.Length != 0)
+            if (colorLabels.Length != 0)
             {
 
                 if (bIsShowColor && int.TryParse(tb.Text, out int colorVal))
@@ -717,14 +717,14 @@ namespace pelnovel
                     {
                         if (colorVal >= 0)
                         {
-                            fontctrl[0].Visible = true;
-                            fontctrl[0].BackColor = TeklaPalette.GetColorFromTeklaColorPallet(colorVal);
+                            colorLabels[0].Visible = true;
+                            colorLabels[0].BackColor = TeklaPalette.GetColorFromTeklaColorPallet(colorVal);
                         }
-                        else fontctrl[0].Visible = false;
+                        else colorLabels[0].Visible = false;
                     }
                 }
                 else
-                { fontctrl[0].Visible = false; }
+                { colorLabels[0].Visible = false; }
             }
         }
 
@@ -758,8 +758,8 @@ namespace pelnovel
             {
                 AddMenuItems(tb);
                 tbActiveTextBox = tb;
-                if (this.Items[0] is ToolStripMenuItem bitem)
-                    bitem.Visible =IsBlackTB(tb);
+                if (this.Items[0] is ToolStripMenuItem blackItem)
+                    blackItem.Visible =IsBlackTB(tb);
                 this.Show(tb, new Point(-2, tb.Size.Height-2));
             }
         }

@@ -53,12 +53,12 @@ namespace pelnovel
         return new Segment(segment1.Length + segment2.Length, segment1.ToArray());
       }
 
-      public static Segment operator +(Segment segment1, double segment2)
+      public static Segment operator +(Segment segment1, double length)
       {
         if (segment1 == null)
           throw new ArgumentNullException();
 
-        return new Segment(segment1.Length + segment2, segment1.ToArray());
+        return new Segment(segment1.Length + length, segment1.ToArray());
       }
 
       public static bool operator <(Segment segment1, Segment segment2)
@@ -238,10 +238,10 @@ namespace pelnovel
 
         // check hooks, if there are no hook of one point of it's known, set it's hook as NONE
         var noHookPoints = Geo.ConvertPolygon(rebarGeometryNoHooks);
-        var noHookPolyPoints = Geo.ConvertPolygon(this.Shape);
-        if (Geo.CompareTwoPoints3D(noHookPoints.First(), noHookPolyPoints.First()))
+        var hookedPoints = Geo.ConvertPolygon(this.Shape);
+        if (Geo.CompareTwoPoints3D(noHookPoints.First(), hookedPoints.First()))
           this.StartHook.Shape = RebarHookData.RebarHookShapeEnum.NO_HOOK;
-        if (Geo.CompareTwoPoints3D(noHookPoints.Last(), noHookPolyPoints.Last()))
+        if (Geo.CompareTwoPoints3D(noHookPoints.Last(), hookedPoints.Last()))
           this.EndHook.Shape = RebarHookData.RebarHookShapeEnum.NO_HOOK;
 
         this.RemoveStraightBendings(reinforcement);
@@ -260,15 +260,15 @@ namespace pelnovel
 
       public Tuple<bool,bool> UpdatePoints()
       {
-        bool isRemovePoint = this.RemoveHookPoints(this.StartHook);
+        bool startHookRemoved = this.RemoveHookPoints(this.StartHook);
         this.BendingRadiuses.Reverse();
 
         this.Shape.Points.Reverse();
-        bool isRemovePointStart = this.RemoveHookPoints(this.EndHook);
+        bool endHookRemoved = this.RemoveHookPoints(this.EndHook);
         this.BendingRadiuses.Reverse();
         this.Shape.Points.Reverse();
 
-        return new Tuple<bool, bool>(isRemovePoint, isRemovePointStart);
+        return new Tuple<bool, bool>(startHookRemoved, endHookRemoved);
       }
 
       /// <summary>
@@ -394,11 +394,11 @@ namespace pelnovel
       this.IndexOfLongestSegment3D = 0;
       var rebarPointsWithHooks = this.Geometry.Shape.Points.Cast<T3D.Point>().ToList();
 
-      List<Point> midlePoints = null;
-      Tekla.Structures.Model.RebarGeometry rebarGeomitryForBendingPath = null;
+      List<Point> middlePoints = null;
+      Tekla.Structures.Model.RebarGeometry rebarGeometryForBendingPath = null;
       LineSegment bendingPathLineSegment = null;
       bool flipped = false;
-      double summaryAngel = 0;
+      double summaryAngle = 0;
       double nominalDiameter = 0;
 
       // diameters characters
@@ -421,7 +421,7 @@ namespace pelnovel
             }
         }
       
-        this.PrepareMidlePointsAndBendingPathToLineConversion(geometryWithoutHooks, ref rebarPointsWithHooks, out midlePoints, out rebarGeomitryForBendingPath, out bendingPathLineSegment, out flipped, out summaryAngel);
+        this.PrepareMiddlePointsAndBendingPathToLineConversion(geometryWithoutHooks, ref rebarPointsWithHooks, out middlePoints, out rebarGeometryForBendingPath, out bendingPathLineSegment, out flipped, out summaryAngle);
 
       // calculate rotation and bending angles
       this.AddRotationAndBendingAngles(rebarPointsWithHooks);
@@ -440,7 +440,7 @@ namespace pelnovel
 
       this.ForEach(s => { s.Round(1); });
 
-      this.AddMidlePointsAndSummaryAngel(midlePoints, rebarGeomitryForBendingPath, bendingPathLineSegment, flipped, summaryAngel);
+      this.AddMiddlePointsAndSummaryAngle(middlePoints, rebarGeometryForBendingPath, bendingPathLineSegment, flipped, summaryAngle);
 
       this.UpdateLineValue();
     }
@@ -456,9 +456,9 @@ namespace pelnovel
       this.ForEach(f => { f.Reverse(); });
     }
 
-    private void AddMidlePointsAndSummaryAngel(List<Point> midlePoints, Tekla.Structures.Model.RebarGeometry rebarGeomitryForMidlePoints, LineSegment longestStrightSegment, bool flipped, double summaryAngel)
+    private void AddMiddlePointsAndSummaryAngle(List<Point> middlePoints, Tekla.Structures.Model.RebarGeometry rebarGeometryForMiddlePoints, LineSegment longestStraightSegment, bool flipped, double summaryAngle)
     {
-      if (midlePoints == null || rebarGeomitryForMidlePoints == null)
+      if (middlePoints == null || rebarGeometryForMiddlePoints == null)
         return;
 
       var circleRebarGroup = (CircleRebarGroup)this.Parent;
@@ -480,17 +480,17 @@ namespace pelnovel
 
         if (Compare.GE(bendingAngle, 360))
         {
-          var diameterPoint = new Point(outerRadius, rebarGeomitryForMidlePoints.Diameter, 0);
-          rotationAngle = Geo.GetAngle3D(origin, radiusPoint, diameterPoint) * (180 / Math.PI);
+          var diameterPoint = new Point(outerRadius, rebarGeometryForMiddlePoints.Diameter, 0);
+          rotationAngle = Geo.GetAngle3D(origin, radiusPoint, diameterPoint) * Constants.RAD_TO_DEG;
         }
       }
       else
       {
         var pitch = (double)circleRebarGroup.Spacings[0];
-        var numberOfTurns = Geo.GetDistanceBeetveenTwoPoints3D(longestStrightSegment.Point1, longestStrightSegment.Point2) / pitch;
+        var numberOfTurns = Geo.GetDistanceBeetveenTwoPoints3D(longestStraightSegment.Point1, longestStraightSegment.Point2) / pitch;
         fullLength = circumference * numberOfTurns;
         var pitchRatio = pitch / outerRadius;
-        rotationAngle = Math.Asin(pitchRatio) * (180 / Math.PI);
+        rotationAngle = Math.Asin(pitchRatio) * Constants.RAD_TO_DEG;
 
         if (double.IsNaN(rotationAngle))
         {
@@ -505,7 +505,7 @@ namespace pelnovel
       if (!flipped)
         rotationAngle *= -1;
 
-      this.RotationXAngles[0] = summaryAngel;
+      this.RotationXAngles[0] = summaryAngle;
       this.RotationXAngles.Add(rotationAngle);
       this.BendingYAngles.Add(bendingAngle);
 
@@ -523,8 +523,7 @@ namespace pelnovel
       SetPlane sp = new SetPlane(new Tekla.Structures.Model.Model());
       sp.Add(rebarPointsWithHooks);
 
-      var startVector = new Vector(rebarPointsWithHooks[1] - rebarPointsWithHooks[0]);
-      var changeVector = startVector;
+      var changeVector = new Vector(rebarPointsWithHooks[1] - rebarPointsWithHooks[0]);
       changeVector.Z = 0;
 
       // rotate points first transforamation
@@ -548,19 +547,19 @@ namespace pelnovel
 
       for (int i = 1; i<rebarPointsWithHooks.Count - 1; i++)
       {
-        T3D.Point startV = rebarPointsWithHooks[i];
-        T3D.Point endV = rebarPointsWithHooks[i + 1];
+        T3D.Point startPoint = rebarPointsWithHooks[i];
+        T3D.Point endPoint = rebarPointsWithHooks[i + 1];
         rm = T3D.MatrixFactory.Rotate(-RotationXAngles[i - 1] * Constants.DEG_TO_RAD, new Vector(1000, 0, 0));
         pTransformed = rm.Transform(new Point(0, 0, 0) + new Vector(0, 1000, 0));
-        var newX = new Vector(pTransformed - new Point(0, 0, 0));
-        sp.Begin(new CoordinateSystem(startV, new Vector(1000, 0, 0), newX));
+        var newY = new Vector(pTransformed - new Point(0, 0, 0));
+        sp.Begin(new CoordinateSystem(startPoint, new Vector(1000, 0, 0), newY));
 
         rm = T3D.MatrixFactory.Rotate(BendingYAngles[i - 1] * Constants.DEG_TO_RAD, new Vector(0, 1000, 0));
         var p2Transformed = rm.Transform(new Point(0, 0, 0) + new Vector(1000, 0, 0));
         var newVectorXY = new Vector(p2Transformed - new Point(0, 0, 0));
-        sp.Begin(new CoordinateSystem(startV, newVectorXY, new Vector(0, 1000, 0)));
+        sp.Begin(new CoordinateSystem(startPoint, newVectorXY, new Vector(0, 1000, 0)));
 
-        GetAngles(new LineSegment(startV, endV), ref rotationXAngle, ref bendingYAngle);
+        GetAngles(new LineSegment(startPoint, endPoint), ref rotationXAngle, ref bendingYAngle);
         BendingYAngles.Add(bendingYAngle);
         RotationXAngles.Add(rotationXAngle);
       }
@@ -580,7 +579,7 @@ namespace pelnovel
         s2.Add(rebarPointsWithHooks);
         s2.Begin(Geo.GetCoordinateSystemFromPolygon(rebarPointsWithHooks));
 
-        Segment longestsSegment = new Segment();
+        Segment longestSegment = new Segment();
         double longestSegment2D = double.MinValue;
 
         for (int i = 1; i < rebarPointsWithHooks.Count; i++)
@@ -590,9 +589,9 @@ namespace pelnovel
 
           if (i + 1 < rebarPointsWithHooks.Count && Compare.GT(Math.Abs(this.BendingYAngles[i]), 90))
           {
-            var bendintPntc = new Point(rebarPointsWithHooks[i + 1]);
-            double bendradius = (double)this.Geometry.BendingRadiuses[i - 1] + this.Geometry.Diameter / 2;
-            var bendingPoints = RebarInfo.GetSafeTangentPointsBetweenTwoLinesWithOneCommonPointInside(endPoint, startPoint, bendintPntc, bendradius);
+            var bendingPointC = new Point(rebarPointsWithHooks[i + 1]);
+            double bendingRadius = (double)this.Geometry.BendingRadiuses[i - 1] + this.Geometry.Diameter / 2;
+            var bendingPoints = RebarInfo.GetSafeTangentPointsBetweenTwoLinesWithOneCommonPointInside(endPoint, startPoint, bendingPointC, bendingRadius);
 
             var safeTanPoint1 = Geo.GetClosestPointBetweenPointAndLineSegment3D(bendingPoints[1], startPoint, endPoint, true);
             var safeTanPoint2 = Geo.GetClosestPointBetweenPointAndLineSegment3D(bendingPoints[2], startPoint, endPoint, true);
@@ -604,9 +603,9 @@ namespace pelnovel
 
           if (i > 1 && Compare.GT(Math.Abs(this.BendingYAngles[i - 1]), 90))
           {
-            var bendintPntc = new Point(rebarPointsWithHooks[i - 2]);
-            double bendradius = (double)this.Geometry.BendingRadiuses[i - 2] + this.Geometry.Diameter / 2;
-            var bendingPoints = RebarInfo.GetSafeTangentPointsBetweenTwoLinesWithOneCommonPointInside(startPoint, endPoint, bendintPntc, bendradius);
+            var bendingPointC = new Point(rebarPointsWithHooks[i - 2]);
+            double bendingRadius = (double)this.Geometry.BendingRadiuses[i - 2] + this.Geometry.Diameter / 2;
+            var bendingPoints = RebarInfo.GetSafeTangentPointsBetweenTwoLinesWithOneCommonPointInside(startPoint, endPoint, bendingPointC, bendingRadius);
 
             var safeTanPoint1 = Geo.GetClosestPointBetweenPointAndLineSegment3D(bendingPoints[1], endPoint, startPoint, true);
             var safeTanPoint2 = Geo.GetClosestPointBetweenPointAndLineSegment3D(bendingPoints[2], endPoint, startPoint, true);
@@ -617,21 +616,21 @@ namespace pelnovel
           }
 
           double distance = Distance.PointToPoint(startPoint, endPoint);
-          double distance16 = Geo.GetDistanceBeetveenTwoPoints2D(startPoint, endPoint);
+          double distance2D = Geo.GetDistanceBeetveenTwoPoints2D(startPoint, endPoint);
 
           if (this.Geometry.BendingRadiuses != null && this.Geometry.BendingRadiuses.Count > i - 1)
             this.Add(new Segment(distance, rebarPointsWithHooks[i - 1], rebarPointsWithHooks[i]));
           else
-            this.Add(new Segment(Math.Round(distance, 2), rebarPointsWithHooks[i - 1], rebarPointsWithHooks[i]));
+            this.Add(new Segment(Math.Round(distance, numberOfDecimals), rebarPointsWithHooks[i - 1], rebarPointsWithHooks[i]));
 
-          if (this[Count - 1] > longestsSegment)
+          if (this[Count - 1] > longestSegment)
           {
-            longestsSegment = this[Count - 1];
+            longestSegment = this[Count - 1];
             this.IndexOfLongestSegment3D = i;
           }
-          if (Compare.GT(distance16, longestSegment2D))
+          if (Compare.GT(distance2D, longestSegment2D))
           {
-            longestSegment2D = distance16;
+            longestSegment2D = distance2D;
             this.IndexOfLongestSegment2D = i;
           }
         }
@@ -659,7 +658,7 @@ namespace pelnovel
         var startPoint = new Point(shapePoints[i - 1]);
         var endPoint = new Point(shapePoints[i]);
         Vector v2pCut = new Vector(endPoint - startPoint);
-        double dummy1 = v2pCut.Normalize();
+        v2pCut.Normalize();
 
         double changeStartVectorWith, changeEndVectorWith;
 
@@ -670,9 +669,9 @@ namespace pelnovel
 
         if (i + 1 < shapePoints.Count && Compare.GT(Math.Abs(angleV), 90))
         {
-          var bendintPntc = new Point(shapePoints[i + 1]);
-          double bendradius = (double)geometry.BendingRadiuses[i - 1] + geometry.Diameter / 2;
-          var bendingPoints = RebarInfo.GetSafeTangentPointsBetweenTwoLinesWithOneCommonPointInside(endPoint, startPoint, bendintPntc, bendradius);
+          var bendingPointC = new Point(shapePoints[i + 1]);
+          double bendingRadius = (double)geometry.BendingRadiuses[i - 1] + geometry.Diameter / 2;
+          var bendingPoints = RebarInfo.GetSafeTangentPointsBetweenTwoLinesWithOneCommonPointInside(endPoint, startPoint, bendingPointC, bendingRadius);
 
           var safeTanPoint1 = Geo.GetClosestPointBetweenPointAndLineSegment3D(bendingPoints[1], startPoint, endPoint, true);
           var safeTanPoint2 = Geo.GetClosestPointBetweenPointAndLineSegment3D(bendingPoints[2], startPoint, endPoint, true);
@@ -691,15 +690,15 @@ namespace pelnovel
           v2pMn1.Normalize();
 
           var bisector2vVectorBending = new Vector(v2pBendingN + v2pMn1);
-          var dummyBisector = bisector2vVectorBending.Normalize();
+          bisector2vVectorBending.Normalize();
 
-          var BendingPath = endPoint + v2pMn1;
+          var pointOnSegment = endPoint + v2pMn1;
 
-          double bendignCutPointAngle = Geo.GetAngle3D(endPoint, BendingPath, endPoint + bisector2vVectorBending);
+          double bendingCutPointAngle = Geo.GetAngle3D(endPoint, pointOnSegment, endPoint + bisector2vVectorBending);
 
-          var bendignDistancetoDisplace = nominalDiameter / 2 / Math.Tan(bendignCutPointAngle);
-          changeEndVectorWith = bendignDistancetoDisplace;
-          endPoint = endPoint + v2pCut * bendignDistancetoDisplace;
+          var bendingDistanceToDisplace = nominalDiameter / 2 / Math.Tan(bendingCutPointAngle);
+          changeEndVectorWith = bendingDistanceToDisplace;
+          endPoint = endPoint + v2pCut * bendingDistanceToDisplace;
         }
         else if (i < shapePoints.Count - 1)
         {
@@ -709,9 +708,9 @@ namespace pelnovel
 
         if (i > 1 && Compare.GT(Math.Abs(angleVprev), 90))
         {
-          var bendintPntc = new Point(shapePoints[i - 2]);
-          double bendradius = (double)geometry.BendingRadiuses[i - 2] + geometry.Diameter / 2;
-          var bendingPoints = RebarInfo.GetSafeTangentPointsBetweenTwoLinesWithOneCommonPointInside(startPoint, endPoint, bendintPntc, bendradius);
+          var bendingPointC = new Point(shapePoints[i - 2]);
+          double bendingRadius = (double)geometry.BendingRadiuses[i - 2] + geometry.Diameter / 2;
+          var bendingPoints = RebarInfo.GetSafeTangentPointsBetweenTwoLinesWithOneCommonPointInside(startPoint, endPoint, bendingPointC, bendingRadius);
 
           var safeTanPoint1 = Geo.GetClosestPointBetweenPointAndLineSegment3D(bendingPoints[1], endPoint, startPoint, true);
           var safeTanPoint2 = Geo.GetClosestPointBetweenPointAndLineSegment3D(bendingPoints[2], endPoint, startPoint, true);
@@ -730,15 +729,15 @@ namespace pelnovel
           v2pMn1p.Normalize();
 
           var bisector2vVectorBendingp = new Vector(v2pBendingNp + v2pMn1p);
-          var dummyBisectorp = bisector2vVectorBendingp.Normalize();
+          bisector2vVectorBendingp.Normalize();
 
-          var BendingPathp = startPoint + v2pMn1p;
+          var pointOnSegmentp = startPoint + v2pMn1p;
 
-          double bendignCutPointAnglep = Geo.GetAngle3D(startPoint, BendingPathp, startPoint + bisector2vVectorBendingp);
+          double bendingCutPointAnglep = Geo.GetAngle3D(startPoint, pointOnSegmentp, startPoint + bisector2vVectorBendingp);
 
-          var bendignDistancetoDisplacep = nominalDiameter / 2 / Math.Tan(bendignCutPointAnglep);
-          changeStartVectorWith = bendignDistancetoDisplacep;
-          startPoint = startPoint - v2pCut * bendignDistancetoDisplacep;
+          var bendingDistanceToDisplacep = nominalDiameter / 2 / Math.Tan(bendingCutPointAnglep);
+          changeStartVectorWith = bendingDistanceToDisplacep;
+          startPoint = startPoint - v2pCut * bendingDistanceToDisplacep;
         }
         else if (i != 1)
         {
@@ -751,7 +750,7 @@ namespace pelnovel
         if (geometry.BendingRadiuses != null && geometry.BendingRadiuses.Count > i - 1)
           cutLengths.Add(distance);
         else
-          cutLengths.Add(Math.Round(distance, 2));
+          cutLengths.Add(Math.Round(distance, numberOfDecimals));
       }
 
       s2.End();
@@ -935,20 +934,20 @@ namespace pelnovel
 
     private void UpdateLineValue()
     {
-      var startStraightLineCut = double.MinValue;
-      var endStraightLineCut = double.MinValue;
+      var longestLength2D = double.MinValue;
+      var longestLength3D = double.MinValue;
 
       for (int i = 0; i < this.Count; i++)
       {
-        var twodTwopPoint = Geo.GetDistanceBeetveenTwoPoints2D(this[i].MainPoint1, this[i].MainPoint2);
-        if (Compare.GT(this[i].Length, endStraightLineCut))
+        var length2D = Geo.GetDistanceBeetveenTwoPoints2D(this[i].MainPoint1, this[i].MainPoint2);
+        if (Compare.GT(this[i].Length, longestLength3D))
         {
-          endStraightLineCut = this[i].Length;
+          longestLength3D = this[i].Length;
           this.IndexOfLongestSegment3D = i;
         }
-        if (Compare.GT(twodTwopPoint, startStraightLineCut))
+        if (Compare.GT(length2D, longestLength2D))
         {
-          startStraightLineCut = twodTwopPoint;
+          longestLength2D = length2D;
           this.IndexOfLongestSegment2D = i;
         }
       }
@@ -977,16 +976,16 @@ namespace pelnovel
     private static IList<double> GetDeductionLengths(RebarGeometry geometry)
     {
       List<double> deductionLengths = new List<double>();
-      Vector currentVector = null;
+      Vector previousVector = null;
       for (int i = 1; i < geometry.Shape.Points.Count; i++)
       {
         var nextVector = new Vector((Point)geometry.Shape.Points[i] - (Point)geometry.Shape.Points[i - 1]);
         var length = nextVector.GetLength();
         double bendingDeduction = length;
 
-        if (currentVector != null)
+        if (previousVector != null)
         {
-          var angle1 = currentVector.GetAngleBetween(nextVector);
+          var angle1 = previousVector.GetAngleBetween(nextVector);
           bendingDeduction += RebarInfo.GetDeductionLengthForBending(geometry.Diameter, (double)geometry.BendingRadiuses[i - 2], angle1);
         }
 
@@ -999,7 +998,7 @@ namespace pelnovel
 
         deductionLengths.Add(bendingDeduction);
 
-        currentVector = nextVector;
+        previousVector = nextVector;
       }
 
       return deductionLengths;
@@ -1084,9 +1083,9 @@ namespace pelnovel
       var aRadius = bendingRadius;
 
       var magnitudeLengthB = Geo.GetVectorLength2D(newB);
-      var magntitudeLengthC = Geo.GetVectorLength2D(newC);
+      var magnitudeLengthC = Geo.GetVectorLength2D(newC);
 
-      var minMagnitude = Math.Min(magnitudeLengthB, magntitudeLengthC);
+      var minMagnitude = Math.Min(magnitudeLengthB, magnitudeLengthC);
       if (aLength > minMagnitude)
       {
         aLength = minMagnitude;
@@ -1094,7 +1093,7 @@ namespace pelnovel
       }
 
       var newBpPoint = RebarInfo.TransformFrom2DLocalPointToGlobalPoint(pointA, aLength, magnitudeLengthB, newB.X, newB.Y); // find a safe point to the point b (two points with end at the given point) 
-      var newCpPoint = RebarInfo.TransformFrom2DLocalPointToGlobalPoint(pointA, aLength, magntitudeLengthC, newC.X, newC.Y); // find a safe point to the point c (two points with end at the given point) 
+      var newCpPoint = RebarInfo.TransformFrom2DLocalPointToGlobalPoint(pointA, aLength, magnitudeLengthC, newC.X, newC.Y); // find a safe point to the point c (two points with end at the given point) 
 
       var pointO1 = new Point(pointA.X * 2 - newBpPoint.X - newCpPoint.X, pointA.Y * 2 - newBpPoint.Y - newCpPoint.Y);
 
@@ -1103,11 +1102,11 @@ namespace pelnovel
 
       var getPointO = RebarInfo.TransformFrom2DLocalPointToGlobalPoint(pointA, getMagnitudeLengthAO, magnitudeLengthO, pointO1.X, pointO1.Y); // point of connection two paths
 
-      var angleBeetwen1 = RebarInfo.GetAngleFrom2DPoints(getPointO, newCpPoint, false);
-      var angleBeetwen2 = RebarInfo.GetAngleFrom2DPoints(getPointO, newBpPoint, false);
+      var angleBetween1 = RebarInfo.GetAngleFrom2DPoints(getPointO, newCpPoint, false);
+      var angleBetween2 = RebarInfo.GetAngleFrom2DPoints(getPointO, newBpPoint, false);
 
-      double minAngle = Math.Min(angleBeetwen1, angleBeetwen2);
-      double maxAngle = Math.Max(angleBeetwen1, angleBeetwen2);
+      double minAngle = Math.Min(angleBetween1, angleBetween2);
+      double maxAngle = Math.Max(angleBetween1, angleBetween2);
 
       var returnPoints = new List<Point>();
       var angles = new List<double>() { minAngle, // start arc start
@@ -1144,9 +1143,9 @@ namespace pelnovel
     /// </summary>
     /// <param name="toWhatPointsLocalOriginIsCalculated"></param>
     /// <param name="globalPoint"></param>
-    /// <param name="findMapingCoordinates"></param>
-    /// <returns>return angle in degres if `findMappingCoordinates` is false </returns>
-    private static double GetAngleFrom2DPoints(T3D.Point toWhatPointsLocalOriginIsCalculated, T3D.Point globalPoint, bool findMapingCoordinates = true)
+    /// <param name="inRadians"></param>
+    /// <returns>return angle in degres if `inRadians` is false </returns>
+    private static double GetAngleFrom2DPoints(T3D.Point toWhatPointsLocalOriginIsCalculated, T3D.Point globalPoint, bool inRadians = true)
     {
       if (Geo.CompareTwoPoints2D(toWhatPointsLocalOriginIsCalculated, globalPoint))
         return 0;
@@ -1170,7 +1169,7 @@ namespace pelnovel
       if (Compare.EQ(C, 90) && Compare.LT(crossPoint.Y, toWhatPointsLocalOriginIsCalculated.Y))
         C += 180;
 
-      return C * (findMapingCoordinates ? Math.PI / 180 : 1);
+      return C * (inRadians ? Constants.DEG_TO_RAD : 1);
     }
 
     private static Point TransformFrom2DLocalPointToGlobalPoint(Point localCrossPoint, double distance, double magnitudeLength, double ux, double uy)
@@ -1179,7 +1178,7 @@ namespace pelnovel
       return new Point(localCrossPoint.X - ux * ratio, localCrossPoint.Y - uy * ratio);
     }
 
-    private static Tuple<Point, Vector, Vector, double> GetTheLongestStrightSegment(List<Point> rebarPointsWithHooks)
+    private static Tuple<Point, Vector, Vector, double> GetTheLongestStraightSegment(List<Point> rebarPointsWithHooks)
     {
       var minXYZPoint = new Point(double.MaxValue, double.MaxValue, double.MaxValue);
       var maxXYZPoint = new Point(double.MinValue, double.MinValue, double.MinValue);
@@ -1224,20 +1223,20 @@ namespace pelnovel
       p2View.Normalize();
 
       var dist = Geo.GetDistanceBeetveenTwoPoints3D(minXYZPoint, maxXYZPoint);
-      var tcpc = Geo.GetCenterPoint3D(minXYZPoint, maxXYZPoint);
+      var centerPoint = Geo.GetCenterPoint3D(minXYZPoint, maxXYZPoint);
            
-      var longestStraightLine  = new LineSegment(tcpc + p2View * dist, tcpc - p2View * dist);
+      var longestStraightLine  = new LineSegment(centerPoint + p2View * dist, centerPoint - p2View * dist);
             
-      var intersectPoint1 = Intersect.RayToPlaneIntersection3D(tcpc + p2View, p2View, p2View, rebarPointsWithHooks.First(), false);
-      var intersectPoint2 = Intersect.RayToPlaneIntersection3D(tcpc + p2View, p2View, p2View, rebarPointsWithHooks.Last(), false);
+      var intersectPoint1 = Intersect.RayToPlaneIntersection3D(centerPoint + p2View, p2View, p2View, rebarPointsWithHooks.First(), false);
+      var intersectPoint2 = Intersect.RayToPlaneIntersection3D(centerPoint + p2View, p2View, p2View, rebarPointsWithHooks.Last(), false);
 
         if (intersectPoint1 != null)
            longestStraightLine.Point1 = intersectPoint1;
         if (intersectPoint2 != null)
             longestStraightLine.Point2 = intersectPoint2;
 
-      var a12d = Geo.GetDistanceBeetveenTwoPoints3D(longestStraightLine.Point2, longestStraightLine.Point1);
-      if (Compare.GT(a12d, 0))
+      var lineLength = Geo.GetDistanceBeetveenTwoPoints3D(longestStraightLine.Point2, longestStraightLine.Point1);
+      if (Compare.GT(lineLength, 0))
         p2View = new Vector(longestStraightLine.Point2 - longestStraightLine.Point1).GetNormal();
 
       var xView = new Vector(p2View);
@@ -1265,7 +1264,7 @@ namespace pelnovel
         }
       }
 
-      return new Tuple<Point, Vector, Vector, double>(longestStraightLine.Point1, p2View, zView, a12d);
+      return new Tuple<Point, Vector, Vector, double>(longestStraightLine.Point1, p2View, zView, lineLength);
     }
 
     /// <summary>
@@ -1353,13 +1352,13 @@ namespace pelnovel
     /// Method of cutting points from arc to real polyline by axis of bending.
     /// </summary>
     /// <param name="listOfPoints">list of point from Tekla Reinforcement Polyline</param>
-    private void PrepareMidlePointsAndBendingPathToLineConversion(Tekla.Structures.Model.RebarGeometry rebarGeometry, ref List<Point> listOfPoints, out List<Point> midlePoints, out Tekla.Structures.Model.RebarGeometry rebarGeomitryForBendingPath, out LineSegment bendingPathLineSegment, out bool flipped, out double summaryAngel)
+    private void PrepareMiddlePointsAndBendingPathToLineConversion(Tekla.Structures.Model.RebarGeometry rebarGeometry, ref List<Point> listOfPoints, out List<Point> middlePoints, out Tekla.Structures.Model.RebarGeometry rebarGeometryForBendingPath, out LineSegment bendingPathLineSegment, out bool flipped, out double summaryAngle)
     {
-      midlePoints = null;
-      rebarGeomitryForBendingPath = null;
+      middlePoints = null;
+      rebarGeometryForBendingPath = null;
       bendingPathLineSegment = null;
       flipped = false;
-      summaryAngel = 0;
+      summaryAngle = 0;
 
       // preconditions
       if (!(this.Parent is CircleRebarGroup && Geometry.BendingRadiuses.Count > 0))
@@ -1381,39 +1380,39 @@ namespace pelnovel
 
       var origin = new Point(0, 0, 0);
 
-      rebarGeomitryForBendingPath = rebarGeometry;
-      midlePoints = Geo.ConvertPolygon(rebarGeomitryForBendingPath);
-      this.Geometry = new RebarGeometry(this.Parent, rebarGeomitryForBendingPath, rebarGeomitryForBendingPath);
+      rebarGeometryForBendingPath = rebarGeometry;
+      middlePoints = Geo.ConvertPolygon(rebarGeometryForBendingPath);
+      this.Geometry = new RebarGeometry(this.Parent, rebarGeometryForBendingPath, rebarGeometryForBendingPath);
       
       // Calculate the longest strigh path passing the points
-      var longestStrightSegmentProperty = RebarInfo.GetTheLongestStrightSegment(midlePoints);
-      var lineAngle = longestStrightSegmentProperty.Item3;
+      var longestStraightSegmentProperty = RebarInfo.GetTheLongestStraightSegment(middlePoints);
+      var zView = longestStraightSegmentProperty.Item3;
 
-      bendingPathLineSegment = new LineSegment(longestStrightSegmentProperty.Item1, longestStrightSegmentProperty.Item1 + longestStrightSegmentProperty.Item2 * longestStrightSegmentProperty.Item4);
+      bendingPathLineSegment = new LineSegment(longestStraightSegmentProperty.Item1, longestStraightSegmentProperty.Item1 + longestStraightSegmentProperty.Item2 * longestStraightSegmentProperty.Item4);
 
       if (Compare.LT(Geo.GetDistanceBeetveenTwoPoints3D(origin, bendingPathLineSegment.Point2), Geo.GetDistanceBeetveenTwoPoints3D(origin, bendingPathLineSegment.Point1)))
       {
-        longestStrightSegmentProperty = new Tuple<Point, Vector, Vector, double>(bendingPathLineSegment.Point2, longestStrightSegmentProperty.Item2 * -1, longestStrightSegmentProperty.Item3, longestStrightSegmentProperty.Item4);
-        bendingPathLineSegment = new LineSegment(longestStrightSegmentProperty.Item1, longestStrightSegmentProperty.Item1 + longestStrightSegmentProperty.Item2 * longestStrightSegmentProperty.Item4);
+        longestStraightSegmentProperty = new Tuple<Point, Vector, Vector, double>(bendingPathLineSegment.Point2, longestStraightSegmentProperty.Item2 * -1, longestStraightSegmentProperty.Item3, longestStraightSegmentProperty.Item4);
+        bendingPathLineSegment = new LineSegment(longestStraightSegmentProperty.Item1, longestStraightSegmentProperty.Item1 + longestStraightSegmentProperty.Item2 * longestStraightSegmentProperty.Item4);
       }
 
-      if (Compare.NE(longestStrightSegmentProperty.Item2.Z, 0))
+      if (Compare.NE(longestStraightSegmentProperty.Item2.Z, 0))
       {
-        var lLine2 = new Point(longestStrightSegmentProperty.Item2);
-        var lLine1 = new Point(longestStrightSegmentProperty.Item2);
+        var lLine2 = new Point(longestStraightSegmentProperty.Item2);
+        var lLine1 = new Point(longestStraightSegmentProperty.Item2);
         lLine1.Z = 0;
 
         if (Geo.CompareTwoPoints3D(lLine1, origin))
-          summaryAngel = 90;
+          summaryAngle = 90;
         else
-          summaryAngel = Geo.GetAngle3D(origin, lLine2, lLine1) * (180 / Math.PI);
+          summaryAngle = Geo.GetAngle3D(origin, lLine2, lLine1) * Constants.RAD_TO_DEG;
 
         if (Compare.LT(lLine1.Z, lLine2.Z))
-          summaryAngel *= -1;
+          summaryAngle *= -1;
       }
 
-      Point middlePoint = longestStrightSegmentProperty.Item1 - lineAngle * (double)circleRebarGroup.RadiusValues[0];
-      Vector crossedV = longestStrightSegmentProperty.Item2.Cross(lineAngle);
+      Point middlePoint = longestStraightSegmentProperty.Item1 - zView * (double)circleRebarGroup.RadiusValues[0];
+      Vector crossedV = longestStraightSegmentProperty.Item2.Cross(zView);
       crossedV.Normalize();
       var middlePointAdditional = middlePoint + crossedV;
       if (Compare.LT(Geo.GetDistanceBeetveenTwoPoints3D(origin, middlePointAdditional), Geo.GetDistanceBeetveenTwoPoints3D(origin, middlePoint)))
@@ -1424,7 +1423,7 @@ namespace pelnovel
         flipped = true;
       }
       else
-        summaryAngel = summaryAngel * -1;
+        summaryAngle = summaryAngle * -1;
 
       listOfPoints = new List<Point>() { middlePoint, middlePointAdditional };
 

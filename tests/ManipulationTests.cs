@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using NortaRel;
 using Tekla.BIM.DirectManipulation.Features;
 using Tekla.BIM.DirectManipulation.Services.Interaction;
@@ -43,6 +44,15 @@ namespace NortaRel.Tests
         private static double CentreX(IFaceHandle f) => (f.Face.Vertices.Min(v => v.X) + f.Face.Vertices.Max(v => v.X)) / 2;
         private static double LengthX(IFaceHandle f) => f.Face.Vertices.Max(v => v.X) - f.Face.Vertices.Min(v => v.X);
 
+        /// <summary>The user holds the Ctrl key down, or lets it go: the key state that Mono's X11 keyboard keeps.</summary>
+        private static void HoldControl(bool down)
+        {
+            _ = Control.ModifierKeys;
+            object keyboard = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("Keyboard", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            var keyStates = (byte[])keyboard.GetType().GetField("key_state_table", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(keyboard);
+            keyStates[(int)Keys.ControlKey] = (byte)(down ? 0x80 : 0);
+        }
+
         /// <summary>The two points of the component's input, as the model holds them.</summary>
         private static List<Point> InputPoints(Component component)
         {
@@ -79,13 +89,16 @@ namespace NortaRel.Tests
         [InlineData(1, 500, 2000, 4000)]     // the first clamp dragged, the second moves the opposite way
         [InlineData(2, 500, 1000, 5000)]     // the second dragged
         [InlineData(1, 5000, 1500, 4500)]    // beyond the slab's top face: the limiter refuses the drag
-        public void J8_DragMovesBothClampsOpposite_InputFollowsAndModelIsCommitted(int tag, double dx, double x1, double x2)
+        [InlineData(1, 500, 2000, 4500, true)] // Ctrl held: only the dragged clamp moves
+        public void J8_DragMovesBothClampsOpposite_InputFollowsAndModelIsCommitted(int tag, double dx, double x1, double x2, bool control = false)
         {
             Component component = NewClampComponent(1500, 4500, true);
             ClampsManipulator manipulator = Activate(component);
             int commits = Model.Commits;
 
-            Face(manipulator, tag).Drag(new Vector3(dx, 0, 0));
+            HoldControl(control);
+            try { Face(manipulator, tag).Drag(new Vector3(dx, 0, 0)); }
+            finally { HoldControl(false); }
 
             Assert.Equal(x1, CentreX(Face(manipulator, 1)), 3);
             Assert.Equal(x2, CentreX(Face(manipulator, 2)), 3);

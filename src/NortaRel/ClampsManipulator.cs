@@ -279,10 +279,10 @@ namespace NortaRel
 
                     }
 
-                    _face1.Face = Create3Face(temp1);
-                    _face2.Face = Create3Face(temp2);
-
                 }
+
+                _face1.Face = Create3Face(temp1);
+                _face2.Face = Create3Face(temp2);
 
                            
 

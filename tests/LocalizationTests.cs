@@ -12,7 +12,7 @@ namespace NortaRel.Tests
 {
     /// <summary>
     /// Strings files in the format the parser reads: a "{section [language=XX]}" line, then "key={language %text%}"
-    /// lines up to "{endlanguage}".
+    /// lines up to "{endlanguage}"; a key repeated in one block keeps its first text.
     /// </summary>
     public class LocalizationTests : IDisposable
     {
@@ -23,6 +23,7 @@ namespace NortaRel.Tests
             "{endlanguage}\n" +
             "{section [language=DE]}\n" +
             "albl_OK={language %Gut%}\n" +
+            "albl_OK={language %Noch einmal%}\n" +
             "!albl_Clamps={language %Klemmen%}\n" +
             "{endlanguage}\n";
 
@@ -42,7 +43,7 @@ namespace NortaRel.Tests
             HostSettings.Values["language"] = "DE";
             var localization = new CSLocalization("LocalizationTests.ail");
 
-            var ok = new Button { Text = "albl_OK" };
+            var ok = new Button { Text = "albl_OK", ContextMenu = new ContextMenu(new[] { new MenuItem("albl_Clamps") }) };
             var unknown = new Label { Text = "albl_Unknown" };
             var combo = new ComboBox();
             combo.Items.AddRange(new object[] { "albl_Clamps", "plain" });
@@ -58,6 +59,7 @@ namespace NortaRel.Tests
                 Assert.Equal("Gut", form.Menu.MenuItems[0].Text);
             }
             Assert.Equal("Gut", ok.Text);
+            Assert.Equal("Klemmen", ok.ContextMenu.MenuItems[0].Text);
             Assert.Equal("albl_Unknown", unknown.Text);
             Assert.Equal(new object[] { "Klemmen", "plain" }, combo.Items.Cast<object>());
             Assert.Equal("Klemmen", item.Text);

@@ -126,7 +126,7 @@ namespace pelnovel
                         key = string.Empty;
                         value = string.Empty;
                     }
-                    if (key != string.Empty)
+                    if (key != string.Empty && !subKeyValuePairs.ContainsKey(key))
                     {
                         subKeyValuePairs.Add(key, Dereference(value));
                     }
@@ -708,7 +708,7 @@ namespace pelnovel
         private bool IsAlreadyLocalized(Control control)
         {
             PropertyInfo propertyInfo =
-                typeof(Tekla.Structures.Model.Component)
+                control?.GetType()
                 .GetProperty("isCsLocalized", BindingFlags.NonPublic | BindingFlags.Instance);
             return propertyInfo != null && control != null && (bool)propertyInfo.GetValue(control, null);
         }
@@ -781,10 +781,10 @@ namespace pelnovel
                     {
                         typeof(ToolStrip),
                         typeof(MenuStrip),
-                        typeof(ContextMenu),
                     };
 
             RegisterLocalizer(new LocalizeHandler(ControlLocalizers.LocalizeToolStrip), menuControlTypes);
+            RegisterLocalizer((instance, contextMenu) => { foreach (MenuItem menuItem in ((ContextMenu)contextMenu).MenuItems) instance.Localize(menuItem); }, typeof(ContextMenu));
 
             Type[] listControlTypes =
                     {

@@ -490,7 +490,7 @@ namespace pelnovel
                                     if (!Compare.ZR(angles[j])) continue;
                                     nearest.Points.RemoveAt(j);
                                     nearest.Segments.RemoveAt(j);
-                                    nearest.Distances.Remove(j);
+                                    nearest.Distances.RemoveAt(j);
                                     angles.RemoveAt(j);
                                 }
 

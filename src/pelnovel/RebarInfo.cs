@@ -256,6 +256,7 @@ namespace pelnovel
         this.StartHook = this.EndHook;
         this.EndHook = temporaryHookDataHolder;
         this.Shape.Points.Reverse();
+        this.BendingRadiuses.Reverse();
       }
 
       public Tuple<bool,bool> UpdatePoints()
@@ -418,6 +419,7 @@ namespace pelnovel
             catch (Exception errr)
             {
                  errr.ToString();
+                 throw;
             }
         }
       

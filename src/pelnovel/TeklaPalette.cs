@@ -617,12 +617,12 @@ namespace pelnovel
             // create new bitmap with 25x25 as WIDTHxHEIGHT
             Bitmap bmp = new Bitmap(25, 25);
             // create graphics from bmp
-            Graphics graph = Graphics.FromImage(bmp);
+            using (Graphics graph = Graphics.FromImage(bmp))
             {
                 // create new SolidBrush with some color
-                var brush = new SolidBrush(teklaColors[colorID]);
-                // use graph to fill rectangle at 0x0 with 25x25 size
-                graph.FillRectangle(brush, 0, 0, 25, 25);
+                using (var brush = new SolidBrush(teklaColors[colorID]))
+                    // use graph to fill rectangle at 0x0 with 25x25 size
+                    graph.FillRectangle(brush, 0, 0, 25, 25);
             }
             // create new ToolStripMenuItem to add
             ToolStripMenuItem colorItem = new ToolStripMenuItem("\t" + colorID.ToString(), bmp)

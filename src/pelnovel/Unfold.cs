@@ -24,7 +24,7 @@ namespace pelnovel
                     }
                     return RebarGroupList(rebarGroups, model);
                 }
-                catch
+                catch (InvalidCastException)
                 {
 
                 }
